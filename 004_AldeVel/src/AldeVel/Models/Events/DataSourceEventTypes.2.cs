@@ -1,0 +1,7 @@
+namespace AldeVel.Models.Events {
+    public enum DataSourceEventTypes {
+        UnknownEvent,
+        DataSourceChanged,
+        SyncNow
+    }
+}

@@ -1,0 +1,6 @@
+namespace AldeVel.Models {
+    public enum ScopeType {
+        Identity = 0,
+        Resource = 1
+    }
+}

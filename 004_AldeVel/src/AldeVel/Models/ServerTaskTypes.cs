@@ -1,0 +1,8 @@
+namespace AldeVel.Models
+{
+    public enum ServerTaskTypes
+    {
+        Conversion = 1,
+        Core = 2
+    }
+}

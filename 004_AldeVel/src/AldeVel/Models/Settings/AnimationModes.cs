@@ -1,0 +1,6 @@
+namespace AldeVel.Models.Settings {
+    public enum AnimationModes {
+        Scrolling = 0,
+        Sequence = 1
+    }
+}

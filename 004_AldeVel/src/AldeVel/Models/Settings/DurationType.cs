@@ -1,0 +1,6 @@
+namespace AldeVel.Models.Settings {
+    public enum DurationType {
+        Standard = 0,
+        Auto = 1
+    }
+}

@@ -1,0 +1,6 @@
+namespace AldeVel.Models.Settings {
+    public enum MergeType {
+        Shuffle = 0,
+        Standard = 1
+    }
+}

@@ -1,0 +1,6 @@
+namespace AldeVel.Models {
+    public enum SiteTypes {
+        Normal = 0,
+        Root = 1
+    }
+}

@@ -1,0 +1,6 @@
+namespace AldeVel.Models {
+    public enum SubjectTypes {
+        Global = 0,
+        Ppid = 1
+    }
+}

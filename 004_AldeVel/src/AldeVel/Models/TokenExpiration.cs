@@ -1,0 +1,6 @@
+namespace AldeVel.Models {
+    public enum TokenExpiration {
+        Sliding = 0,
+        Absolute = 1
+    }
+}

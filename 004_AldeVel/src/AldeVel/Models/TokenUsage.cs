@@ -1,0 +1,6 @@
+namespace AldeVel.Models {
+    public enum TokenUsage {
+        ReUse = 0,
+        OneTimeOnly = 1
+    }
+}

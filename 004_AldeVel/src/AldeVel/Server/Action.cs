@@ -1,0 +1,8 @@
+namespace AldeVel.Server
+{
+    public enum Action
+    {
+        COPY,
+        WAIT
+    }
+}

@@ -1,0 +1,6 @@
+namespace LorvoDex.Server
+{
+    public interface IConversionEntry {
+        ConversionEntryStatus Status { get; }
+    }
+}

@@ -1,0 +1,9 @@
+using log4net;
+
+namespace Valvavel.Utils.Tools
+{
+    public class CallTimeout
+    {
+
+    }
+}

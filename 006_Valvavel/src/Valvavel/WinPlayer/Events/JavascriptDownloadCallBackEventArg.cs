@@ -1,0 +1,20 @@
+/*
+ * Holds one download progress report for scripts: the source it concerns, how far it has got, and
+ * its status.
+ */
+namespace Valvavel.WinPlayer.Events
+{
+    public class JavascriptDownloadCallBackEventArg
+    {
+        public JavascriptDownloadCallBackEventArg(string source, long completion, DownloadStauts status)
+        {
+            Source = source;
+            Completion = completion;
+            Status = status;
+        }
+        public string Source { get; set;}
+        public long Completion { get; set;}
+
+        public DownloadStauts Status { get; set;}
+    }
+}

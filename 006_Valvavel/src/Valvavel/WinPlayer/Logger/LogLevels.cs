@@ -1,0 +1,17 @@
+using Valvavel.Utils.Logger;
+using Valvavel.WinPlayer.Logger;
+
+namespace Valvavel.WinPlayer.Logger
+{
+	/// <summary>
+	/// The level names, from least to most severe.
+	/// </summary>
+	enum LogLevels
+	{
+		DEBUG,
+		INFO,
+		WARN,
+		ERROR,
+		FATAL
+	}
+}

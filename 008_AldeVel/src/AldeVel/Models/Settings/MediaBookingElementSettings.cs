@@ -1,0 +1,3 @@
+namespace AldeVel.Models.Settings
+{
+}

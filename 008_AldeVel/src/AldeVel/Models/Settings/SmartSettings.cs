@@ -1,0 +1,39 @@
+using System;
+
+namespace AldeVel.Models.Settings
+{
+    /// <summary>
+    /// One named setting with its value, category and type name. The type defaults to "string" and
+    /// both flags to false.
+    /// </summary>
+    public class SmartSettings
+    {
+        public SmartSettings()
+        {
+            this.IsForce = false;
+            this.IsLocked = false;
+            this.Type = "string";
+        }
+
+        /// <summary>
+        /// The isInherited argument is stored in IsForce.
+        /// </summary>
+        public SmartSettings(string Name, string Value, string Category, string Type, bool isInherited, bool isLocked)
+        {
+            this.Name = Name;
+            this.Value = Value;
+            this.Category = Category;
+            this.Type = Type;
+            this.IsForce = isInherited;
+            this.IsLocked = isLocked;
+        }
+
+        public string Name { get; set; }
+        public string Value { get; set; }
+        public string Category { get; set; }
+        public string Type { get; set; }
+        public bool IsForce { get; set; }
+        public bool IsLocked { get; set; }
+        public bool StopSync { get; set; }
+    }
+}
