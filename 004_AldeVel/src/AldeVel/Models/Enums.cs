@@ -12,23 +12,6 @@ namespace AldeVel.Models
         PrivateUserGroup = 18
     }
 
-    /// <summary>
-    /// Video is 0 here, while in Base.MediaTypes Video is 1, so casts between the two enums are off
-    /// by one.
-    /// </summary>
-    public enum MediaTypes
-    {
-        Video,
-        Image,
-        Feed,
-        Template,
-        Url,
-        Widget,
-        Podcast,
-        Calendar,
-        ContentAudio
-    }
-
     public enum FolderTypes
     {
         Normal,
@@ -84,5 +67,48 @@ namespace AldeVel.Models
         ResetPassword,
         PlayerOffline,
         ConfirmEmail,
+    }
+
+    public enum BookingStatus
+    {
+        Published, // Player will run this media
+        Inactive, // Booking is inactive, as expire or inactivated manually
+        Draft, // Booking has been saved, but may not contain all information for publishing
+        WaitingForApproval, // Booking is waiting for approval
+        InMediaLibrary,
+        InTrash,
+        Unknown,
+        Template,
+        Disapproved,
+        InPreview
+    }
+
+    /// <summary>
+    /// InternalBlackScreen is set apart at 10, above Urgent at 4.
+    /// </summary>
+    public enum BookingPriority
+    {
+        Undefined,
+        Low,
+        Normal,
+        High,
+        Urgent,
+        InternalBlackScreen = 10,
+    }
+
+    public enum InputDataTypes { MediaLibraryFolder, Rss, Output, Internal }
+    /// <summary>
+    /// The numbers are fixed by position, so reordering them breaks the stored values.
+    /// </summary>
+    public enum FeedEntryStatus
+    {
+        // Values and order must match the Generic.Status table
+
+        Published, // Item is ready for use and is live (Default start value)
+        Inactive, // Item is not used at this time
+        Waiting, // Awaiting use
+        Expired, // Item has expired and needs to be removed
+        Unknown, // Default value
+        Preview
     }
 }

@@ -2,7 +2,6 @@ using AldeVel.Models.Base;
 using AldeVel.Models.Common;
 using AldeVel.Models.Profiles;
 using AldeVel.Models.Settings;
-using AldeVel.Models.Operations;
 
 
 namespace AldeVel.Models {

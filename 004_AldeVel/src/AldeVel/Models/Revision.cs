@@ -1,6 +1,5 @@
 using AldeVel.Models.Base;
 using AldeVel.Models.Common;
-using AldeVel.Models.Operations;
 using System;
 using AldeVel.Attributes;
 using System.Xml.Serialization;

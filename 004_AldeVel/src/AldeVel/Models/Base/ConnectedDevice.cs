@@ -1,5 +1,4 @@
 using AldeVel.Models.Settings;
-using AldeVel.Models.Auth;
 using System;
 using System.ServiceModel;
 using Newtonsoft.Json;

@@ -1,6 +1,5 @@
 using System;
 using System.ServiceModel;
-using AldeVel.Models.Auth;
 using Newtonsoft.Json;
 
 namespace AldeVel.Models.Base

@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using AldeVel.Attributes;
-using AldeVel.Models.Auth;
 using AldeVel.Models.Settings;
 using System;
 using System.ServiceModel;

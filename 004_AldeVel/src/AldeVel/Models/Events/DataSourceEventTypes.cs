@@ -14,6 +14,8 @@ namespace AldeVel.Models.Events
         DataSourceDataChanged,
         FolderChanged,
         Other,
-        ContentMetadataChanged
+        ContentMetadataChanged,
+        UnknownEvent = 0,
+        SyncNow = 2
     }
 }

@@ -158,7 +158,7 @@ namespace AldeVel.Models.Settings
         /// Unless skipAdding is set, a missing key is added with the default value, so reading also
         /// creates entries. With skipAdding a missing key returns "".
         /// </summary>
-        public string GetValue(string name, string category, string defaultValue, string type, bool skipAdding = false)
+        public string GetValue(string name, string category, string defaultValue, string typeName, bool skipAdding = false)
         {
             string eName = name;
             if (!String.IsNullOrEmpty(category))
@@ -168,7 +168,7 @@ namespace AldeVel.Models.Settings
             if (!Settings.ContainsKey(eName) && !skipAdding)
             {
                 _dirty = true;
-                Settings.Add(eName, new SmartSettings(name, defaultValue, category, type, false, false));
+                Settings.Add(eName, new SmartSettings(name, defaultValue, category, typeName, false, false));
             }
             if (Settings.ContainsKey(eName))
             {
@@ -207,9 +207,9 @@ namespace AldeVel.Models.Settings
             SetValue(name, newValue, category, (string)null);
         }
 
-        public void SetValue(string name, string newValue, string category, string type)
+        public void SetValue(string name, string newValue, string category = "", string typeName = null)
         {
-            SetValue(name, newValue, category, type, null, null);
+            SetValue(name, newValue, category, typeName, null, null);
         }
 
         public void SetValue(string name, string newValue)

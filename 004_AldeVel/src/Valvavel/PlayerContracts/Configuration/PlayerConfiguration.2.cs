@@ -9,8 +9,6 @@ using System.Security.Principal;
 using AldeVel.Models.Settings;
 using log4net;
 using Newtonsoft.Json;
-using AldeVel.Serialization;
-using AldeVel.Utils;
 using Valvavel.WinPlayer;
 using Valvavel.WinPlayer.Utils;
 using System.Drawing;

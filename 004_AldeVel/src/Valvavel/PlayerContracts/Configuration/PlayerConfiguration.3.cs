@@ -1,6 +1,5 @@
 using log4net;
 using Newtonsoft.Json;
-using Valvavel.PlayerContracts.Properties;
 using Microsoft.CSharp.RuntimeBinder;
 using AldeVel.Models;
 using AldeVel.Models.Settings;

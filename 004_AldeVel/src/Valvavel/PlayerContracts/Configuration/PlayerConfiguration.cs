@@ -74,7 +74,7 @@ namespace Valvavel.PlayerContracts.Configuration
                         // player window attached the value is just stored and used on the next
                         // start.
                         if(Valvavel.WinPlayer.EventHub.Instance.HasListener)
-                            Valvavel.WinPlayer.EventHub.Instance.Invoke(this, WinPlayer.CHANGE_EVENTS.VOLUME); //Call update Volume
+                            Valvavel.WinPlayer.EventHub.Instance.Invoke(this, CHANGE_EVENTS.VOLUME); //Call update Volume
                     }
                 }
                 catch { }
@@ -88,7 +88,7 @@ namespace Valvavel.PlayerContracts.Configuration
                         if (Valvavel.WinPlayer.EventHub.Instance.HasListener)
                         { 
                             log.Debug("Invoke background change");
-                            Valvavel.WinPlayer.EventHub.Instance.Invoke(this, WinPlayer.CHANGE_EVENTS.BCKCOLOR);
+                            Valvavel.WinPlayer.EventHub.Instance.Invoke(this, CHANGE_EVENTS.BCKCOLOR);
                         }
 
                     }
@@ -118,7 +118,7 @@ namespace Valvavel.PlayerContracts.Configuration
                         if (settings.Settings.SuppressScreensaver && Valvavel.WinPlayer.EventHub.Instance.HasListener)
                         {
                             log.Debug("Invoke turn on display(s)");
-                            Valvavel.WinPlayer.EventHub.Instance.Invoke(this, WinPlayer.CHANGE_EVENTS.TURN_ON_MONITOR);
+                            Valvavel.WinPlayer.EventHub.Instance.Invoke(this, CHANGE_EVENTS.TURN_ON_MONITOR);
                         }
                     }
                 }
@@ -162,9 +162,9 @@ namespace Valvavel.PlayerContracts.Configuration
                             // The event follows the new value: SHOW_MOUSE for true, HIDE_MOUSE for
                             // false.
                             if (settings.Settings.showMouse)
-                                Valvavel.WinPlayer.EventHub.Instance.Invoke(this, WinPlayer.CHANGE_EVENTS.SHOW_MOUSE);
+                                Valvavel.WinPlayer.EventHub.Instance.Invoke(this, CHANGE_EVENTS.SHOW_MOUSE);
                             else
-                                Valvavel.WinPlayer.EventHub.Instance.Invoke(this, WinPlayer.CHANGE_EVENTS.HIDE_MOUSE);
+                                Valvavel.WinPlayer.EventHub.Instance.Invoke(this, CHANGE_EVENTS.HIDE_MOUSE);
                         }
                     }
                 }
@@ -399,7 +399,7 @@ namespace Valvavel.PlayerContracts.Configuration
                     if (Valvavel.WinPlayer.EventHub.Instance.HasListener)
                     {
                         log.Debug("Invoke Update TopMost");
-                        Valvavel.WinPlayer.EventHub.Instance.Invoke(this, WinPlayer.CHANGE_EVENTS.TOP_MOST);
+                        Valvavel.WinPlayer.EventHub.Instance.Invoke(this, CHANGE_EVENTS.TOP_MOST);
                     }
                 }
             }
@@ -473,7 +473,7 @@ namespace Valvavel.PlayerContracts.Configuration
                         log.Info("Invoke player to update position and size");
                         if (Valvavel.WinPlayer.EventHub.Instance.HasListener)
                         {
-                            Valvavel.WinPlayer.EventHub.Instance.Invoke(this, Valvavel.WinPlayer.CHANGE_EVENTS.RESIZE);
+                            Valvavel.WinPlayer.EventHub.Instance.Invoke(this, CHANGE_EVENTS.RESIZE);
                         }
                     }
                     else

@@ -42,6 +42,12 @@ namespace Valvavel.Utils.Client
         public T value;
     }
 
+    // The token endpoint's answer; only the access token is read.
+    internal class TokenResponse
+    {
+        public String access_token;
+    }
+
     public class IsoTimeSpanConverter : Newtonsoft.Json.JsonConverter
     {
         public override void WriteJson(Newtonsoft.Json.JsonWriter writer, object value, Newtonsoft.Json.JsonSerializer serializer)

@@ -9,7 +9,6 @@ using AldeVel.Models;
 using AldeVel.Models.Profiles;
 using AldeVel.Models.Base;
 using AldeVel.Models.Events;
-using AldeVel.Models.Files;
 using Microsoft.AspNet.SignalR.Client;
 using AldeVel.Models.Settings;
 using AldeVel.Models.Feeds;
@@ -17,7 +16,6 @@ using AldeVel.Models.Status;
 using System.Linq;
 using AldeVel.Models.Playlist;
 using AldeVel.Entities;
-using AldeVel.Utils;
 using System.IO;
 using Valvavel.Contracts.Server;
 

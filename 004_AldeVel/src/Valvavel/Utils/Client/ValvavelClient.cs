@@ -11,7 +11,6 @@ using Newtonsoft.Json;
 using AldeVel.Models;
 using AldeVel.Models.Base;
 using AldeVel.Models.Events;
-using AldeVel.Models.Interfaces;
 using AldeVel.Models.Playlist;
 using AldeVel.Models.Settings;
 using AldeVel.Models.Status;
@@ -1062,6 +1061,23 @@ namespace Valvavel.Utils.Client
             var url = "players(0)/Service.SaveSettings?identifier=" + identifier;
 
             Action(url, settings);
+        }
+
+        internal void SetTriggerStatus(int triggerId, bool status)
+        {
+            CheckAuthentication();
+
+            var url = "triggers(" + triggerId.ToString() + ")/Service.SetTriggerStatus?status=" + status.ToString();
+
+            _httpClient.PostAsync(url, new StringContent("", Encoding.UTF8, "application/json"))
+                .ContinueWith((task) =>
+                {
+                    if (task.IsFaulted)
+                    {
+                        throw task.Exception;
+                    }
+                    return task.Result;
+                }).Wait();
         }
 
         internal string ActivateTriggerWithKey(string triggerName, string key, bool state)

@@ -41,34 +41,41 @@ namespace Valvavel.Utils.Tools
             fsi.Refresh();
             if (fsi.Exists)
             {
-                string folderName = fsi.FullName;
-
-                SecurityIdentifier sid = new SecurityIdentifier(WellKnownSidType.BuiltinUsersSid, null);
-
-                FileSystemAccessRule everyone = new FileSystemAccessRule(sid,
-                      FileSystemRights.Modify, InheritanceFlags.ContainerInherit, PropagationFlags.InheritOnly, AccessControlType.Allow);
-
-                DirectoryInfo infos = new DirectoryInfo(folderName);
-                DirectorySecurity sec = infos.GetAccessControl(AccessControlSections.Access);
-
-                bool flag;
-                sec.ModifyAccessRule(AccessControlModification.Set, everyone, out flag);
-
-                if (!flag)
+                try
                 {
-                    throw new InvalidOperationException("Failed to give full-control permission to all users for path " + folderName);
+                    string folderName = fsi.FullName;
+
+                    SecurityIdentifier sid = new SecurityIdentifier(WellKnownSidType.BuiltinUsersSid, null);
+
+                    FileSystemAccessRule everyone = new FileSystemAccessRule(sid,
+                          FileSystemRights.Modify, InheritanceFlags.ContainerInherit, PropagationFlags.InheritOnly, AccessControlType.Allow);
+
+                    DirectoryInfo infos = new DirectoryInfo(folderName);
+                    DirectorySecurity sec = infos.GetAccessControl(AccessControlSections.Access);
+
+                    bool flag;
+                    sec.ModifyAccessRule(AccessControlModification.Set, everyone, out flag);
+
+                    if (!flag)
+                    {
+                        throw new InvalidOperationException("Failed to give full-control permission to all users for path " + folderName);
+                    }
+                    FileSystemAccessRule inher = new FileSystemAccessRule(sid,
+                          FileSystemRights.Modify, InheritanceFlags.ContainerInherit | InheritanceFlags.ObjectInherit, PropagationFlags.InheritOnly, AccessControlType.Allow);
+
+                    bool flagInherit;
+                    sec.ModifyAccessRule(AccessControlModification.Add, inher, out flagInherit);
+
+                    if (!flagInherit)
+                    {
+                        throw new InvalidOperationException("Failed to give full-control permission inheritance to all users for " + folderName);
+                    }
+                    infos.SetAccessControl(sec);
                 }
-                FileSystemAccessRule inher = new FileSystemAccessRule(sid,
-                      FileSystemRights.Modify, InheritanceFlags.ContainerInherit | InheritanceFlags.ObjectInherit, PropagationFlags.InheritOnly, AccessControlType.Allow);
-
-                bool flagInherit;
-                sec.ModifyAccessRule(AccessControlModification.Add, inher, out flagInherit);
-
-                if (!flagInherit)
+                catch (PlatformNotSupportedException)
                 {
-                    throw new InvalidOperationException("Failed to give full-control permission inheritance to all users for " + folderName);
+                    // Mono has no access control lists; the folder keeps its permissions.
                 }
-                infos.SetAccessControl(sec);
 
             }
         }

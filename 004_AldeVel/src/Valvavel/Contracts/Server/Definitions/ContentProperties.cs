@@ -155,11 +155,11 @@ namespace Valvavel.Contracts.Server.Definitions
             // int.MaxValue and non-positive values mean no limit and add no s part.
             if (MaxSize > 0 && MaxSize < int.MaxValue)
                 result += "s" + MaxSize;
-            // Fit adds nothing; any other mode appends m plus its enum name.
-            if (FitMode != FitModes.Fit)
+            // Fill, the default stretch mode, adds nothing; any other mode appends m plus its enum name.
+            if (FitMode != FitModes.Fill)
                 result += "m" + FitMode.ToString();
 
-            // Example: 1920x1080, Scale 0, Rotation 0, MaxSize 500000, FitMode Fit, IsThubmnail
+            // Example: 1920x1080, Scale 0, Rotation 0, MaxSize 500000, FitMode Fill, IsThubmnail
             // true and no user data give 1920x1080s500000_thumb.
             return result += hashString;
         }

@@ -1,7 +1,0 @@
-namespace AldeVel.Models.Events {
-    public enum DataSourceEventTypes {
-        UnknownEvent,
-        DataSourceChanged,
-        SyncNow
-    }
-}
