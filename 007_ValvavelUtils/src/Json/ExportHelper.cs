@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.Data.Entity.Design.PluralizationServices;
+using System.Data.Entity.Infrastructure.Pluralization;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
@@ -22,7 +22,8 @@ namespace Valvavel.Utils.Json
     public class ExportHelper
     {
         protected static log4net.ILog log = log4net.LogManager.GetLogger(typeof(ExportHelper));
-        private static PluralizationService pluralizationService = PluralizationService.CreateService(new System.Globalization.CultureInfo("en-US"));
+        // Mono has no System.Data.Entity.Design; EF6's English service is the same pluralizer.
+        private static IPluralizationService pluralizationService = new EnglishPluralizationService();
 
         /// <summary>
         /// Returns a read stream on the archive and the caller must dispose it; the temp folder is
@@ -42,7 +43,7 @@ namespace Valvavel.Utils.Json
             // Nulls are dropped and duplicates removed by Id concatenated with Identifier, so two
             // resources whose Id and Identifier join to the same string count as one; the first
             // one seen wins.
-            var allModels = models.Where(a => a != null).DistinctBy(a => a.Id + a.Identifier).ToList();
+            var allModels = models.Where(a => a != null).GroupBy(a => a.Id + a.Identifier).Select(g => g.First()).ToList();
             var totalCount = allModels.Count;
             var count = 1;
             foreach (var model in allModels)
@@ -291,9 +292,9 @@ namespace Valvavel.Utils.Json
                     if (tmpTargetPath.Exists)
                     {
                         //Save thumbnail
-                        ImageConversion.ConvertImage(tmpTargetPath, targetPath, ImageFormat.Png, 640, 360, 100);
+                        ImageConversion.ConvertImage(tmpTargetPath, targetPath, ImageFormat.Png, 640, 360, 100, 0, FitModes.Crop);
                         //Save thumbnail_300 
-                        ImageConversion.ConvertImage(tmpTargetPath, target300Path, ImageFormat.Png, 300, 300, 100);
+                        ImageConversion.ConvertImage(tmpTargetPath, target300Path, ImageFormat.Png, 300, 300, 100, 0, FitModes.Crop);
                             
                         //Delete the temporary file
                         tmpTargetPath.Delete();

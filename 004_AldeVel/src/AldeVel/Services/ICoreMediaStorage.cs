@@ -36,6 +36,8 @@ namespace AldeVel.Services {
         FeedThumbnails,
         ScreenLayoutThemeThumbnails,
         SiteThemeThumbnails,
-        SiteRoot
+        SiteRoot,
+        Assets,
+        Thumbnails
     }
 }

@@ -4,13 +4,12 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.NetworkInformation;
-using System.Management;
 
 namespace Valvavel.Utils.Tools.NetWork
 {
     /// <summary>
-    /// Process-wide holder of the IPv4 interfaces on this machine, reloaded from WMI when the
-    /// refresh deadline passes.
+    /// Process-wide holder of the IPv4 interfaces on this machine, read from the adapters that are
+    /// up (not from WMI, which Mono lacks) and reloaded when the refresh deadline passes.
     /// </summary>
     public class NetworkInfo
     {
@@ -82,17 +81,14 @@ namespace Valvavel.Utils.Tools.NetWork
                 log.Debug("Examine network interfaces");
 
                 List<NetworkInterface> interfaceList = new List<NetworkInterface>();
-                ManagementClass ipConfigClass = new ManagementClass("Win32_NetworkAdapterConfiguration"); 
-                ManagementObjectCollection ipAddressCollection = ipConfigClass.GetInstances(); 
-                foreach (ManagementObject property in ipAddressCollection)
+                foreach (var adapter in System.Net.NetworkInformation.NetworkInterface.GetAllNetworkInterfaces())
                 {
-                    if((property.GetPropertyValue("IPEnabled") != null) && (Boolean)property.GetPropertyValue("IPEnabled"))
+                    if (adapter.OperationalStatus == OperationalStatus.Up && adapter.NetworkInterfaceType != NetworkInterfaceType.Loopback)
                     {
-                        // IPAddress and IPSubnet are parallel arrays, so the same index pairs an
-                        // address with its mask.
-                        string[] ipaddressParts = (string[])property["IPAddress"];
-                        string[] subnetParts = (string[])property["IPSubnet"];
-                        log.Debug("Found interface " + (string)property["Description"]);
+                        var addresses = adapter.GetIPProperties().UnicastAddresses;
+                        string[] ipaddressParts = addresses.Select(a => a.Address.ToString()).ToArray();
+                        string[] subnetParts = addresses.Select(a => a.IPv4Mask.ToString()).ToArray();
+                        log.Debug("Found interface " + adapter.Description);
                         for (int i=0; i<ipaddressParts.Length; i++)
                         {
                             try
@@ -122,8 +118,8 @@ namespace Valvavel.Utils.Tools.NetWork
                             }
                             catch (Exception ex)
                             {
-                                // One bad entry, such as a short mask array or an unparsable
-                                // octet, drops only that address and not the whole adapter.
+                                // One bad entry, such as an unparsable octet, drops only that address
+                                // and not the whole adapter.
                                 log.Info("was not able to add interface", ex);
                             }
                         }
