@@ -38,7 +38,14 @@ namespace Valvavel.WinPlayer
             // set current directory to play correctly
             Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
             // Use ErrorModes and import function to disable error boxes shown after crash    
-            SetErrorMode(SetErrorMode(ErrorModes.SEM_NOGPFAULTERRORBOX) | ErrorModes.SEM_NOGPFAULTERRORBOX);
+            try
+            {
+                SetErrorMode(SetErrorMode(ErrorModes.SEM_NOGPFAULTERRORBOX) | ErrorModes.SEM_NOGPFAULTERRORBOX);
+            }
+            catch (Exception)
+            {
+                // Without kernel32 (Mono on Linux) there are no such error boxes to turn off.
+            }
 
             Log("Starting win player X");
             try

@@ -1,5 +1,6 @@
 using log4net;
 using log4net.Config;
+using log4net.Repository.Hierarchy;
 using System;
 using System.IO;
 using System.Net;
@@ -14,6 +15,9 @@ using Valvavel.WinPlayer.Url;
 using Valvavel.WinPlayer.Logger;
 using Valvavel.WinPlayer.Handlers;
 using Valvavel.WinPlayer.Vlc;
+using Valvavel.WinPlayer.Managers;
+using Valvavel.WinPlayer.Properties;
+using Valvavel.WinPlayer.Schemes;
 using Newtonsoft.Json;
 using Valvavel.WinPlayer.Contracts;
 using Valvavel.WinPlayer.Utils;
@@ -379,6 +383,12 @@ namespace Valvavel.WinPlayer
                 }
             }
 
+            // The folder schemes for content, player and media files.
+            foreach (string scheme in new[] { "media", "player" })
+            {
+                settings.RegisterScheme(new CefCustomScheme { SchemeName = scheme, SchemeHandlerFactory = new WinPlayerXFolderSchemeHandlerFactory() });
+            }
+
             CefSharpSettings.ShutdownOnExit = false;
             CefSharpSettings.SubprocessExitIfParentProcessClosed = true;
             CefSharpSettings.WcfEnabled = false;
@@ -540,6 +550,76 @@ namespace Valvavel.WinPlayer
         {
             Stop();
             _form.Stop();
+        }
+
+        public void Stop()
+        {
+            AudioUtils.RestoreAudioState();
+
+            GuardianHandler.Instance.Stop();
+
+            ActivityManager.Instance.Stop();
+
+            EventHub.Instance.Changed -= Instance_Changed;
+
+            LogHandler.Instance.Stop();
+
+            // The repository may not be a Hierarchy, and then the cast gives null. Any failure
+            // here is ignored.
+            try
+            {
+                var h = LogManager.GetRepository() as Hierarchy;
+                h.ConfigurationChanged -= Hierarchy_ConfigurationChanged;
+                h.ConfigurationReset -= Hierarchy_ConfigurationReset;
+            }
+            catch
+            {
+            }
+        }
+
+        /// <summary>
+        /// This always returns true, even when a step throws, so logger problems never stop the
+        /// player.
+        /// </summary>
+        private bool InitLogger()
+        {
+            try
+            {
+                DirectoryInfo logDirectory = new DirectoryInfo(PlayerConfiguration.Instance.PlayerSettings.LogsStorage);
+
+                if (!logDirectory.Exists)
+                {
+                    logDirectory.Create();
+
+                    Files.AllowAllUsersAccess(logDirectory);
+                }
+
+                FileInfo file = new FileInfo(Path.Combine(logDirectory.FullName, "log.config"));
+
+                // The [LOG_DIR] and [LOG_LEVEL] placeholders in the template are filled in before
+                // log4net reads the file, which is rewritten on every start.
+                var log = Resources.log;
+                log = log.Replace("[LOG_DIR]", logDirectory.FullName);
+                log = log.Replace("[LOG_LEVEL]", PlayerConfiguration.Instance.PlayerSettings.FileLogLevel);
+                File.WriteAllText(file.FullName, log);
+
+                XmlConfigurator.Configure(file);
+
+                try
+                {
+                    var h = LogManager.GetRepository() as Hierarchy;
+                    h.ConfigurationChanged += Hierarchy_ConfigurationChanged;
+                    h.ConfigurationReset += Hierarchy_ConfigurationReset;
+                }
+                catch
+                {
+                }
+            }
+            catch (Exception)
+            {
+            }
+
+            return true;
         }
 
         public void StopCef()

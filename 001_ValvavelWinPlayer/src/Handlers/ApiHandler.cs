@@ -1,6 +1,5 @@
 using CefSharp;
 using CefSharp.Handler;
-using Valvavel.WinPlayer.Web;
 using System.IO;
 
 namespace Valvavel.WinPlayer.Handlers

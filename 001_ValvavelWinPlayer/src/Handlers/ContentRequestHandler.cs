@@ -4,7 +4,6 @@ using log4net;
 using Valvavel.PlayerContracts.Configuration;
 using Valvavel.WinPlayer.Logger;
 using Valvavel.WinPlayer.Properties;
-using Valvavel.WinPlayer.Web;
 using System;
 using System.IO;
 using System.Net;

@@ -15,7 +15,6 @@ using Newtonsoft.Json;
 using System.Security.Principal;
 using System.Security.AccessControl;
 using log4net;
-using Valvavel.PlayerContracts.Logging;
 
 namespace Valvavel.WinPlayer.Handlers
 {

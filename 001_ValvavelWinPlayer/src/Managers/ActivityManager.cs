@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using log4net;
 using Valvavel.WinPlayer.Events;
-using Valvavel.WinPlayer.Extensions;
 using System.Threading;
 
 namespace Valvavel.WinPlayer.Managers

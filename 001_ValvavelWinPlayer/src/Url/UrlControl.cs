@@ -233,7 +233,7 @@ namespace Valvavel.WinPlayer.Url
         }
     }
 
-    internal class UrlControlRequestHandler : RequestHandler
+    internal class UrlControlRequestHandler : CefSharp.Handler.RequestHandler
     {
         protected override IResourceRequestHandler GetResourceRequestHandler(IWebBrowser chromiumWebBrowser,
             IBrowser browser, IFrame frame, IRequest request, bool isNavigation, bool isDownload,

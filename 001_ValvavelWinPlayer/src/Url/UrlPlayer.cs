@@ -1,7 +1,6 @@
 using log4net;
 using log4net.Core;
 using Newtonsoft.Json;
-using Valvavel.PlayerContracts.V1.Messages.Html;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

@@ -3,10 +3,11 @@ namespace Valvavel.WinPlayer.Events
     /// <summary>
     /// The state of a download started from JavaScript.
     /// </summary>
-    public enum DownloadStauts
+    public enum DownloadStatus
     {
         DONE,
         DOWNLOADING,
-        FAILED
+        FAILED,
+        CANCELED
     }
 }

@@ -6,7 +6,7 @@ namespace Valvavel.WinPlayer.Events
 {
     public class JavascriptDownloadCallBackEventArg
     {
-        public JavascriptDownloadCallBackEventArg(string source, long completion, DownloadStauts status)
+        public JavascriptDownloadCallBackEventArg(string source, long completion, DownloadStatus status)
         {
             Source = source;
             Completion = completion;
@@ -15,6 +15,6 @@ namespace Valvavel.WinPlayer.Events
         public string Source { get; set;}
         public long Completion { get; set;}
 
-        public DownloadStauts Status { get; set;}
+        public DownloadStatus Status { get; set;}
     }
 }

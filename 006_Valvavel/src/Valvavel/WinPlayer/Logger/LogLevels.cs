@@ -1,4 +1,3 @@
-using Valvavel.Utils.Logger;
 using Valvavel.WinPlayer.Logger;
 
 namespace Valvavel.WinPlayer.Logger
