@@ -3,17 +3,13 @@ using System.IO;
 using System.Reflection;
 using System.Collections.Generic;
 using System.ServiceModel;
-using Valvavel.PlayerLibrary;
 using GuardianService.Contract;
-using GuardianService.Helper;
 using Valvavel.PlayerContracts;
 using log4net;
 using System.ServiceProcess;
 using System.Management;
 using System.Threading;
 using System.Diagnostics;
-using GuardianService.Storage;
-using GuardianService.Contract.Entities.Configuration;
 using Newtonsoft.Json;
 using Valvavel.PlayerContracts.Configuration;
 using GuardianService.Managers;
@@ -107,20 +103,16 @@ namespace GuardianService.Core
             try
             {
                 // The main address used for registrering uri.
-                string baseAddress = "net.pipe://localhost/Player10Guardian";
+                string baseAddress = Constants.GuardianUrl;
                 // The actual service implementation.
                 host = new ServiceHost(this, new Uri[] { new Uri(baseAddress) });
                 log.Info("Trying to host at: " + baseAddress);
 
-                NetNamedPipeBinding pipeBinding = new NetNamedPipeBinding();
+                System.ServiceModel.Channels.Binding pipeBinding = GuardianConnection.CreateBinding(baseAddress);
                 pipeBinding.SendTimeout = new TimeSpan(0, 25, 0);
                 pipeBinding.ReceiveTimeout = new TimeSpan(0, 25, 0);
                 pipeBinding.OpenTimeout = new TimeSpan(0, 5, 0);
                 pipeBinding.CloseTimeout = new TimeSpan(0, 5, 0);
-                pipeBinding.MaxReceivedMessageSize = 1048576;
-                pipeBinding.MaxBufferSize = 1048576;
-                pipeBinding.MaxReceivedMessageSize = 1048576;
-                pipeBinding.ReaderQuotas.MaxStringContentLength = 65000;
                 
                 host.AddServiceEndpoint(typeof(IPlayerGuardianServices), pipeBinding, String.Empty);
                 host.Open();
@@ -554,14 +546,27 @@ namespace GuardianService.Core
             StringBuilder builder = new StringBuilder("");
             builder.Append(" ");
 
-            using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT CommandLine FROM Win32_Process WHERE ProcessId = " + id))
+            try
             {
-
-
-                foreach (ManagementObject ob in searcher.Get())
+                using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT CommandLine FROM Win32_Process WHERE ProcessId = " + id))
                 {
-                    builder.Append(ob["CommandLine"]);
-                    builder.Append(" ");
+
+
+                    foreach (ManagementObject ob in searcher.Get())
+                    {
+                        builder.Append(ob["CommandLine"]);
+                        builder.Append(" ");
+                    }
+                }
+            }
+            catch (NotImplementedException)
+            {
+                // Mono has no WMI: there the command line is in /proc, with its arguments
+                // separated by zeros. A process that is gone has none, as with WMI.
+                string cmdline = Path.Combine("/proc", id.ToString(), "cmdline");
+                if (File.Exists(cmdline))
+                {
+                    builder.Append(File.ReadAllText(cmdline).Replace('\0', ' '));
                 }
             }
 

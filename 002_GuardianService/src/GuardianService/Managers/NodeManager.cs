@@ -8,7 +8,6 @@
  */
 using log4net;
 using Valvavel.PlayerContracts.Configuration;
-using Valvavel.PlayerContracts.Managers;
 using Valvavel.PlayerContracts.Utils;
 using System;
 using System.Collections.Generic;

@@ -10,6 +10,8 @@ using GuardianService.Contract;
 using Newtonsoft.Json;
 using System;
 using System.ServiceModel;
+using System.ServiceModel.Channels;
+using Valvavel.PlayerContracts;
 
 namespace GuardianService.Core
 {
@@ -49,18 +51,9 @@ namespace GuardianService.Core
                     {
                         try
                         {
-                            String url = "net.pipe://localhost/Player10Guardian";
+                            String url = Constants.GuardianUrl;
 
-                            NetNamedPipeBinding binding = new NetNamedPipeBinding();
-                            // Raises WCF's default message and buffer limits to one megabyte and
-                            // string content to 65000 characters, so larger payloads can pass over
-                            // the pipe.
-                            binding.MaxReceivedMessageSize = 1024 * 1024;
-                            binding.MaxBufferSize = 1024 * 1024;
-                            binding.MaxReceivedMessageSize = 1024 * 1024;
-                            binding.ReaderQuotas.MaxStringContentLength = 65000;
-
-                            ChannelFactory<IPlayerGuardianServices> serviceProxy = new ChannelFactory<IPlayerGuardianServices>(binding, new EndpointAddress(url));
+                            ChannelFactory<IPlayerGuardianServices> serviceProxy = new ChannelFactory<IPlayerGuardianServices>(CreateBinding(url), new EndpointAddress(url));
 
                             serviceProxy.Open();
 
@@ -115,6 +108,29 @@ namespace GuardianService.Core
 
                 return _playerGuardianServicesInstance;
             }
+        }
+
+        /// <summary>
+        /// The binding for the Guardian's address, on both sides: a named pipe, or TCP without
+        /// security where the address is net.tcp. Raises WCF's default message and buffer limits
+        /// to one megabyte and string content to 65000 characters, so larger payloads can pass.
+        /// </summary>
+        public static Binding CreateBinding(string url)
+        {
+            if (url.StartsWith("net.tcp:", StringComparison.OrdinalIgnoreCase))
+            {
+                NetTcpBinding tcpBinding = new NetTcpBinding(SecurityMode.None);
+                tcpBinding.MaxReceivedMessageSize = 1024 * 1024;
+                tcpBinding.MaxBufferSize = 1024 * 1024;
+                tcpBinding.ReaderQuotas.MaxStringContentLength = 65000;
+                return tcpBinding;
+            }
+            NetNamedPipeBinding binding = new NetNamedPipeBinding();
+            binding.MaxReceivedMessageSize = 1024 * 1024;
+            binding.MaxBufferSize = 1024 * 1024;
+            binding.MaxReceivedMessageSize = 1024 * 1024;
+            binding.ReaderQuotas.MaxStringContentLength = 65000;
+            return binding;
         }
 
         public static void Clear()

@@ -1,7 +1,8 @@
 /*
- * Holds shared version strings, names and the watchdog pipe address, which matches the one
- * GuardianConnection dials. The const values are compiled into each caller, so changing them
- * requires rebuilding the callers.
+ * Holds shared version strings, names and the watchdog address that the Guardian hosts and
+ * GuardianConnection dials: its named pipe, or the address in VALVAVEL_GUARDIAN_URL where that is
+ * set (a net.tcp address on a machine without named pipes). The const values are compiled into
+ * each caller, so changing them requires rebuilding the callers.
  */
 using System;
 
@@ -13,7 +14,10 @@ namespace Valvavel.PlayerContracts
         public const String PlayerFileVersion = "10.23.99";
         public const String ApplicationName = "Valvavel Player";
         public const String Company = "Valvavel";
-        public const String GuardianUrl = "net.pipe://localhost/Player10Guardian";
+        public static String GuardianUrl
+        {
+            get { return Environment.GetEnvironmentVariable("VALVAVEL_GUARDIAN_URL") ?? "net.pipe://localhost/Player10Guardian"; }
+        }
 
         private Constants() { }
 

@@ -18,6 +18,16 @@ namespace GuardianService.Contract.Entities.Events
         HideTaskbar,
         ShowTaskbar,
         StartExplorer,
-        StopExplorer
+        StopExplorer,
+        // The names GuardianCore sends: each is the older event it stands for, so WatchGuard gets
+        // the same value either way.
+        STATUS = HideBlankScreen,
+        START = StartPlayer,
+        STOP = StopWatchGuard,
+        PLAYER_RESTART = ShowBlankScreen,
+        SHOW_TASKBAR = ShowTaskbar,
+        HIDE_TASKBAR = HideTaskbar,
+        EXPLORER_START = StartExplorer,
+        EXPLORER_STOP = StopExplorer
     }
 }
