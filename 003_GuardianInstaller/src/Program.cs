@@ -435,8 +435,11 @@ namespace GuardianInstaller
             
             CopyDependencies(guardianDir);           
 
+            // WatchGuard.exe is copied when it is there; as in the upgrade, the service is installed
+            // without it.
             System.IO.FileInfo watchGuardFile = new FileInfo(Path.Combine(Path.GetDirectoryName(myApplicationPath), "WatchGuard.exe"));
-            watchGuardFile.CopyTo(Path.Combine(guardianDir.FullName, watchGuardFile.Name), true);
+            if (watchGuardFile.Exists)
+                watchGuardFile.CopyTo(Path.Combine(guardianDir.FullName, watchGuardFile.Name), true);
 
             log.Info($"Installing Guardian Service and starting it...");            
                         

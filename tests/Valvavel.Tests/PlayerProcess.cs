@@ -23,14 +23,14 @@ namespace Valvavel.Tests
         public readonly Process Process;
         private readonly StringBuilder output = new StringBuilder();
 
-        public PlayerProcess(string arguments, string settingsJson = null)
+        public PlayerProcess(string arguments, string settingsJson = null, string program = "WinPlayer.exe")
         {
             Directory.CreateDirectory(DataFolder);
             if (settingsJson != null)
             {
                 File.WriteAllText(Path.Combine(DataFolder, PlayerConfiguration.Application_Conffile), settingsJson);
             }
-            ProcessStartInfo start = new ProcessStartInfo("mono", "WinPlayer.exe " + arguments)
+            ProcessStartInfo start = new ProcessStartInfo("mono", program + " " + arguments)
             {
                 WorkingDirectory = ProductFolder,
                 UseShellExecute = false,
