@@ -1065,19 +1065,7 @@ namespace Valvavel.Utils.Client
 
         internal void SetTriggerStatus(int triggerId, bool status)
         {
-            CheckAuthentication();
-
-            var url = "triggers(" + triggerId.ToString() + ")/Service.SetTriggerStatus?status=" + status.ToString();
-
-            _httpClient.PostAsync(url, new StringContent("", Encoding.UTF8, "application/json"))
-                .ContinueWith((task) =>
-                {
-                    if (task.IsFaulted)
-                    {
-                        throw task.Exception;
-                    }
-                    return task.Result;
-                }).Wait();
+            Action("triggers(" + triggerId.ToString() + ")/Service.SetTriggerStatus?status=" + status.ToString());
         }
 
         internal string ActivateTriggerWithKey(string triggerName, string key, bool state)
