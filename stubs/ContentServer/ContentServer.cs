@@ -1,15 +1,17 @@
 /*
  * Stand-in for the content server (not in this tree) on 127.0.0.1, for the requests the server
- * client (Valvavel.Utils.Client) makes: the password-grant token (POST /auth/connect/token), and for
- * any entity set a list (GET /api/<set>, {"value":[...]}), get (GET /api/<set>(<id>)), create
- * (POST /api/<set>), update (PUT /api/<set>(<id>), the sent properties replace the kept ones) and
- * delete (DELETE /api/<set>(<id>)). Entities are kept in memory; /api needs a token it issued as
- * Bearer. No realtime hub. Usage: ContentServer.exe <port> <username> <password>
+ * client (Valvavel.Utils.Client) makes: the password-grant token (POST /auth/connect/token), and
+ * for each entity set named on its command line a list (GET /api/<set>, {"value":[...]}), get
+ * (GET /api/<set>(<id>)), create (POST /api/<set>), update (PUT /api/<set>(<id>), the sent
+ * properties replace the kept ones) and delete (DELETE /api/<set>(<id>)). Entities are kept in
+ * memory; /api needs a token it issued as Bearer. No realtime hub.
+ * Usage: ContentServer.exe <port> <username> <password> <set>...
  */
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -30,10 +32,12 @@ namespace ContentServer
         private readonly Dictionary<string, SortedDictionary<int, JObject>> _sets = new Dictionary<string, SortedDictionary<int, JObject>>();
         private int _lastId;
 
-        public ContentServer(int port, string username, string password)
+        public ContentServer(int port, string username, string password, params string[] sets)
         {
             _username = username;
             _password = password;
+            foreach (string set in sets)
+                _sets[set] = new SortedDictionary<int, JObject>();
             _listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
             _listener.Start();
             new Thread(Listen) { IsBackground = true, Name = "Content server" }.Start();
@@ -41,8 +45,8 @@ namespace ContentServer
 
         public static void Main(string[] args)
         {
-            new ContentServer(int.Parse(args[0]), args[1], args[2]);
-            Console.WriteLine("Content server on http://127.0.0.1:" + args[0] + "/, Ctrl+C stops it");
+            new ContentServer(int.Parse(args[0]), args[1], args[2], args.Skip(3).ToArray());
+            Console.WriteLine("Content server on http://127.0.0.1:" + args[0] + "/ serving " + string.Join(", ", args.Skip(3)) + ", Ctrl+C stops it");
             Thread.Sleep(Timeout.Infinite);
         }
 
@@ -115,14 +119,12 @@ namespace ContentServer
             }
 
             Match match = EntityPath.Match(path);
-            if (!match.Success)
+            if (!match.Success || !_sets.TryGetValue(match.Groups[1].Value, out SortedDictionary<int, JObject> set))
                 return 404;
             string authorization = request.Headers["Authorization"] ?? "";
             if (!authorization.StartsWith("Bearer ") || !_tokens.Contains(authorization.Substring(7)))
                 return 401;
 
-            if (!_sets.TryGetValue(match.Groups[1].Value, out SortedDictionary<int, JObject> set))
-                _sets[match.Groups[1].Value] = set = new SortedDictionary<int, JObject>();
             bool hasId = match.Groups[2].Success;
             int id = hasId ? int.Parse(match.Groups[2].Value) : 0;
 
