@@ -65,6 +65,7 @@ namespace Valvavel.WinPlayer
             Controls.Add(Browser);
             WinPlayerLogManager.SetBrowser(Browser);
             System.Windows.Forms.Application.AddMessageFilter(KeyboardMessageFilter.Instance);
+            KeyboardMessageFilter.Instance.KeyPress += KeyboardMessageFilter_KeyPress;
 
             ActivityManager.Instance.TriggerEvent += ActivityManager_TriggerEvent;
             FileManager.Instance.DownloadProgress += FileManager_DownloadProgress;
@@ -77,6 +78,11 @@ namespace Valvavel.WinPlayer
             {
                 ValvavelAPI.AddWrappers(e.Frame);
             }
+        }
+
+        private void KeyboardMessageFilter_KeyPress(object sender, KeyUpEventArgs args)
+        {
+            ActivityManager.Instance.ResetTimer();
         }
 
         private void ActivityManager_TriggerEvent(TriggerCallBackEventArg arg)
@@ -229,6 +235,7 @@ namespace Valvavel.WinPlayer
             ActivityManager.Instance.TriggerEvent -= ActivityManager_TriggerEvent;
             FileManager.Instance.DownloadProgress -= FileManager_DownloadProgress;
             ValvavelAPI.Instance.DisplayStatus -= ValvavelAPI_DisplayStatus;
+            KeyboardMessageFilter.Instance.KeyPress -= KeyboardMessageFilter_KeyPress;
             System.Windows.Forms.Application.RemoveMessageFilter(KeyboardMessageFilter.Instance);
             base.OnFormClosed(e);
             // Closing the window ends the player as its exit call does.
