@@ -3,7 +3,7 @@
  * frame, and the request contexts. It renders nothing: loading an address runs the request through
  * the control's handlers (ResourceLoader.cs) on a background thread, raises the load events, and
  * paints the address, the status and the start of the text it got. Scripts run in a page are
- * printed to standard output.
+ * printed to standard output. Loading chrome://crash ends the page's renderer, as in Chromium.
  */
 using System;
 using System.Collections.Generic;
@@ -207,6 +207,12 @@ namespace CefSharp.WinForms
         /// </summary>
         public void Load(string url)
         {
+            Uri uri;
+            if (IsBrowserInitialized && !_closed && Uri.TryCreate(url, UriKind.Absolute, out uri) && uri.Scheme == "chrome" && uri.Host == "crash")
+            {
+                Crash(url);
+                return;
+            }
             Address = url;
             if (!IsBrowserInitialized || _closed)
             {
@@ -230,6 +236,20 @@ namespace CefSharp.WinForms
             var request = new Request(url, method, body, contentType);
             string initiator = new Uri(Address).GetLeftPart(UriPartial.Authority);
             return ResourceLoader.Run(this, _browser, _browser.MainFrame, request, false, initiator);
+        }
+
+        /// <summary>
+        /// Chromium ends the page's renderer for its crash address without navigating, so the address
+        /// stays and a reload opens the page that was shown.
+        /// </summary>
+        private void Crash(string url)
+        {
+            Show(Address + Environment.NewLine + "The renderer ended: " + url);
+            if (RequestHandler != null)
+            {
+                // An access violation, as the renderer's deliberate crash ends on Windows.
+                RequestHandler.OnRenderProcessTerminated(this, _browser, CefTerminationStatus.ProcessCrashed, unchecked((int)0xC0000005), "Renderer crashed at " + url);
+            }
         }
 
         protected override void OnHandleCreated(EventArgs e)

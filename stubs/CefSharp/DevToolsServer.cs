@@ -72,6 +72,18 @@ namespace CefSharp
                         + JsonPair("webSocketDebuggerUrl", "ws://127.0.0.1:" + _port + "/devtools/browser/" + _browserId) + "}";
                     Write(context.Response, 200, "application/json; charset=UTF-8", Encoding.UTF8.GetBytes(json));
                 }
+                else if (path == "/load")
+                {
+                    // The main browser loads the address the query holds, as a navigation asked
+                    // for on the DevTools protocol would.
+                    var browser = ChromiumWebBrowser.MainBrowser;
+                    string url = context.Request.Url.Query.TrimStart('?');
+                    if (browser != null)
+                    {
+                        browser.Load(url);
+                    }
+                    Write(context.Response, browser != null ? 200 : 404, "text/plain; charset=UTF-8", Encoding.UTF8.GetBytes(url));
+                }
                 else if (path.StartsWith(PagePrefix))
                 {
                     AnswerPage(context);
