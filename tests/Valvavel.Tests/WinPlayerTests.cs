@@ -1,4 +1,9 @@
+using System.Diagnostics;
 using System.IO;
+using System.Net;
+using System.Text.RegularExpressions;
+using System.Threading;
+using Valvavel.PlayerContracts.Configuration;
 using Xunit;
 
 // The programs' tests start processes that share ports and the display, so tests run one at a time.
@@ -95,6 +100,42 @@ namespace Valvavel.Tests
 
                 Assert.StartsWith("ws://127.0.0.1:" + player.Port + "/devtools/browser/", remoting);
                 Assert.Contains("\"webSocketDebuggerUrl\":\"" + remoting + "\"", version);
+            }
+        }
+
+        [Fact]
+        public void KeysPressedInTheWindowKeepAnInactivityTriggerFromFiring()
+        {
+            using (PlayerProcess player = new PlayerProcess(""))
+            {
+                player.WaitForPage();
+                Assert.Equal("true", player.Request("<id>/api/subscribetriggerinactivity", "{ \"triggerName\": \"idle\", \"timeout\": 2000 }").Body.Trim('\uFEFF'));
+                for (int i = 0; i < 8; i++)
+                {
+                    using (Process xdotool = Process.Start("xdotool", "search --name \"" + PlayerConfiguration.Application_Name + "\" windowfocus --sync key a"))
+                        xdotool.WaitForExit();
+                    Thread.Sleep(500);
+                }
+                Assert.DoesNotContain("triggerCallback('idle', true)", player.Output);
+                Assert.True(SpinWait.SpinUntil(() => player.Output.Contains("triggerCallback('idle', true)"), 5000));
+            }
+        }
+
+        [Fact]
+        public void ACrashedRendererIsReloadedThreeTimesThenLeftToTheGuardian()
+        {
+            using (PlayerProcess player = new PlayerProcess(""))
+            {
+                string scriptInPage = Regex.Escape("ExecuteJavaScriptAsync [" + player.WaitForPage() + "]");
+                int scriptsPerLoad = Regex.Matches(player.Output, scriptInPage).Count;
+                for (int crash = 1; crash <= 4; crash++)
+                {
+                    new WebClient().DownloadString("http://127.0.0.1:" + player.Port + "/load?chrome://crash");
+                    // The start page is loaded again two seconds after a crash, up to three times in ten minutes.
+                    Assert.Equal(crash < 4, SpinWait.SpinUntil(() => Regex.Matches(player.Output, scriptInPage).Count == scriptsPerLoad * (crash + 1), 4000));
+                }
+                Assert.Contains("status=ProcessCrashed", player.Log);
+                Assert.Contains("Not reloading, leaving recovery to Guardian", player.Log);
             }
         }
     }
