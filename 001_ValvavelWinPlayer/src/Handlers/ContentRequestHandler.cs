@@ -156,7 +156,8 @@ namespace Valvavel.WinPlayer.Handlers
         string _url;
         public GetContentHandler(string path, string url)
         {
-            _path = path;
+            // Decoded before any check, so that an encoded ..%2f is judged as the .. it is.
+            _path = WebUtility.UrlDecode(path);
             _url = url;
             _log = LogManager.GetLogger(typeof(GetContentHandler));
         }
@@ -187,7 +188,7 @@ namespace Valvavel.WinPlayer.Handlers
                     FromErrorMessage("Invalid file path - " + _url, HttpStatusCode.NotFound);
                     success = false;
                 }
-                var path = WebUtility.UrlDecode(Path.GetFullPath(System.IO.Path.Combine(basePath, _path)));
+                var path = Path.GetFullPath(System.IO.Path.Combine(basePath, _path));
 
                 //Check if the file exists in the new Content folder
                 if (success && !System.IO.File.Exists(path))
@@ -202,7 +203,7 @@ namespace Valvavel.WinPlayer.Handlers
                     }
                     if (success)
                     {
-                        path = WebUtility.UrlDecode(Path.GetFullPath(System.IO.Path.Combine(basePath, _path)));
+                        path = Path.GetFullPath(System.IO.Path.Combine(basePath, _path));
                     }
                 }
 
@@ -246,7 +247,7 @@ namespace Valvavel.WinPlayer.Handlers
         /// <param name="url">Original request for Media object, may be the URL or Content-ID</param>
         public GetMediaHandler(string path, string url)
         {
-            _path = path;
+            _path = WebUtility.UrlDecode(path);
             _url = url;
             _log = LogManager.GetLogger(typeof(GetContentHandler));
         }
@@ -271,7 +272,7 @@ namespace Valvavel.WinPlayer.Handlers
                     FromErrorMessage("Invalid file path - " + _url, HttpStatusCode.NotFound);
                     success = false;
                 }
-                var path = WebUtility.UrlDecode(Path.GetFullPath(System.IO.Path.Combine(basePath, _path)));
+                var path = Path.GetFullPath(System.IO.Path.Combine(basePath, _path));
 
 
                 if (success && System.IO.File.Exists(path))
