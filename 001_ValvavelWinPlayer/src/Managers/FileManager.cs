@@ -8,6 +8,7 @@ using Valvavel.WinPlayer.Definitions;
 using Valvavel.WinPlayer.Handlers;
 using Valvavel.WinPlayer.Logger;
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
@@ -31,7 +32,8 @@ namespace Valvavel.WinPlayer.Managers
 
         private static MediaFile _currentDownloadingFile;
 
-        private static bool _isDownloading;
+        // The downloads in progress: each is taken out when it ends or is cancelled.
+        private static readonly ConcurrentDictionary<MediaFile, bool> _downloading = new ConcurrentDictionary<MediaFile, bool>();
 
         private readonly AsyncCallback cb = new AsyncCallback(EndAsyncCall);
 
@@ -58,7 +60,7 @@ namespace Valvavel.WinPlayer.Managers
 
         internal bool CancelMediaDownload()
         {
-            _isDownloading = false;
+            _downloading.Clear();
 
             return true;
         }
@@ -95,7 +97,7 @@ namespace Valvavel.WinPlayer.Managers
                 {
                     log.Info($"Cleanup script  or abort download was triggered. stop downloading and free resources for {name}");
 
-                    _isDownloading = false;
+                    _downloading.TryRemove(_currentDownloadingFile, out _);
 
                     return true;
                 }
@@ -226,16 +228,14 @@ namespace Valvavel.WinPlayer.Managers
                     $"Start downloading {file.Name} with size {file.TargetSize}");
             }
 
-            if (!file.Source.IsWellFormedOriginalString())
+            _downloading[file] = true;
+
+            if (file.Source == null || !file.Source.IsWellFormedOriginalString())
             {
                 fResult = false;
             }
             else
             {
-                // At this point the task may not have been canceled. to prevent another to abort it while doing the first chekc.
-                // Set the Flag here
-                _isDownloading = true;
-            
                 //media files in https mode should pick the https files, well, if they are there.
                 if (PlayerConfiguration.Instance.PlayerSettings.Settings.UseHttps)
                 {
@@ -249,19 +249,19 @@ namespace Valvavel.WinPlayer.Managers
                         builder.Scheme = "https";
                         builder.Port = 443;
 
-                        fResult = DownloadFile(file.Name, builder.Uri, file.TargetSize, file.ResultFile.FullName);
+                        fResult = DownloadFile(file, builder.Uri);
                     }
                 }
 
                 if (!fResult)
                 {
-                   fResult = DownloadFile(file.Name, file.Source, file.TargetSize, file.ResultFile.FullName);
+                   fResult = DownloadFile(file, file.Source);
                 }
             }
 
             DownloadStatus status = DownloadStatus.DONE;
 
-            if (!_isDownloading)
+            if (!_downloading.TryRemove(file, out _))
             {
                 status = DownloadStatus.CANCELED;
             }
@@ -269,7 +269,6 @@ namespace Valvavel.WinPlayer.Managers
             {
                 status = DownloadStatus.FAILED;
             }
-            _isDownloading = false;
             _currentDownloadingFile = null;
 
             //Call it one more time with the appropriate flag.
@@ -320,8 +319,10 @@ namespace Valvavel.WinPlayer.Managers
             }
         }
 
-        private bool DownloadFile(string name, Uri url, long fileLength, string resultFile)
+        private bool DownloadFile(MediaFile file, Uri url)
         {
+            string name = file.Name, resultFile = file.ResultFile.FullName;
+            long fileLength = file.TargetSize;
             var downloaded = false;
 
             try
@@ -419,16 +420,14 @@ namespace Valvavel.WinPlayer.Managers
                         }
                         output.Write(buffer, 0, bytesRead);
 
-                    } while (bytesRead > 0 && _isDownloading);
+                    } while (bytesRead > 0 && _downloading.ContainsKey(file));
                 }
-
-                downloaded = true;
 
                 target.Refresh();
 
-                if (!target.Exists || (fileLength >= 0 && target.Length != fileLength) || !_isDownloading)
+                if (!target.Exists || (fileLength >= 0 && target.Length != fileLength) || !_downloading.ContainsKey(file))
                 {
-                    if (!_isDownloading)
+                    if (!_downloading.ContainsKey(file))
                     {
                         log.Info($"Download of file {name} has been aborted");
                     }
@@ -444,6 +443,7 @@ namespace Valvavel.WinPlayer.Managers
                 }
                 else
                 {
+                    downloaded = true;
                     log.Info($"File {new FileInfo(resultFile).Name} was downloaded sucessfully in {DateTime.Now.Subtract(startTime).TotalSeconds}s");
                 }
 
@@ -655,7 +655,7 @@ namespace Valvavel.WinPlayer.Managers
             {
                 log.Warn($"File {source} is not done downloading. Something has gone wrong. clear download for retry");
 
-                _isDownloading = false;
+                _downloading.TryRemove(_currentDownloadingFile, out _);
 
                 return false; //The file is not done. The task pool will abor it eventually.
             }
