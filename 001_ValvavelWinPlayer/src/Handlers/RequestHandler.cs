@@ -37,15 +37,15 @@ namespace Valvavel.WinPlayer.Handlers
 
         protected override IResourceRequestHandler GetResourceRequestHandler(IWebBrowser chromiumWebBrowser,IBrowser browser,IFrame frame,IRequest request,bool isNavigation,bool isDownload,string requestInitiator,ref bool disableDefaultHandling)
         {
-            // Matching uses the lower-cased URL. Content and media paths go to
+            // Matching uses the lower-cased URL and identifier. Content and media paths go to
             // ContentRequestHandler, api paths to APIRequestHandler and everything else to
             // FilterRequestHandler, with a new handler for each request.
-            if (request.Url.ToLower().Contains(PlayerConfiguration.Instance.PlayerSettings.Settings.Identifier + "/content/") || request.Url.ToLower().Contains(PlayerConfiguration.Instance.PlayerSettings.Settings.Identifier + "/media/"))
+            if (request.Url.ToLower().Contains(PlayerConfiguration.Instance.PlayerSettings.Settings.Identifier.ToLower() + "/content/") || request.Url.ToLower().Contains(PlayerConfiguration.Instance.PlayerSettings.Settings.Identifier.ToLower() + "/media/"))
             {
                 return new ContentRequestHandler();
             }
 
-            if (request.Url.ToLower().Contains(PlayerConfiguration.Instance.PlayerSettings.Settings.Identifier + "/api/"))
+            if (request.Url.ToLower().Contains(PlayerConfiguration.Instance.PlayerSettings.Settings.Identifier.ToLower() + "/api/"))
             {
                 return new APIRequestHandler();
             }
