@@ -194,6 +194,7 @@ namespace Valvavel.WinPlayer.Handlers
                         }
                         catch
                         {
+                            handler = ResourceHandler.FromString("false");
                             break;
                         }
                     case "startdownloadmediafile":
