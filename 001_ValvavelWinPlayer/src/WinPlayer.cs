@@ -716,7 +716,7 @@ namespace Valvavel.WinPlayer
                     }
                     else
                     {
-                        _log.Warn("Path to VLC is not correct. Can´t run VLC from path " + Path.Combine(PlayerConfiguration.Instance.PlayerSettings.Settings.customVLCPath, "libvlccore.dll"));
+                        _log.Warn("Path to VLC is not correct. Can´t run VLC from path " + Path.Combine(PlayerConfiguration.Instance.PlayerSettings.Settings.customVLCPath ?? "", "libvlccore.dll"));
                         _log.Warn("Found no VLC in default folder. Check if VLC is installed on computer and make sure to set customVLCPath correct if needed,");
                     }
                 }
@@ -805,7 +805,7 @@ namespace Valvavel.WinPlayer
         {
             if (_form != null)
             {
-                _form.BackColor = System.Drawing.ColorTranslator.FromHtml(color);
+                _form.BackColor = System.Drawing.Color.FromArgb(255, System.Drawing.ColorTranslator.FromHtml(color));
             }
             
             return true;
