@@ -225,9 +225,10 @@ namespace CefSharp.WinForms
         /// The page's own request for url (not a navigation: no load events), as a script in the
         /// page would make it.
         /// </summary>
-        internal LoadResult RequestFromPage(string url, string method, byte[] body, string contentType)
+        internal LoadResult RequestFromPage(string url, string method, byte[] body, System.Collections.Specialized.NameValueCollection headers)
         {
-            var request = new Request(url, method, body, contentType);
+            var request = new Request(url, method, body, null);
+            request.Headers.Add(headers);
             string initiator = new Uri(Address).GetLeftPart(UriPartial.Authority);
             return ResourceLoader.Run(this, _browser, _browser.MainFrame, request, false, initiator);
         }

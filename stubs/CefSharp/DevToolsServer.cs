@@ -2,7 +2,7 @@
  * Stand-in for Chromium's remote-debugging HTTP server on 127.0.0.1. It answers /json/version, and
  * /page/<path>, which makes the main browser's page's own request for
  * <origin of the main browser's address>/<path> through that browser's handlers (method, body and
- * content type kept) and answers what they answered.
+ * headers kept) and answers what they answered.
  */
 using System;
 using System.IO;
@@ -108,7 +108,7 @@ namespace CefSharp
                 body = bodyStream.ToArray();
             }
 
-            var result = browser.RequestFromPage(url, incoming.HttpMethod, body, incoming.ContentType);
+            var result = browser.RequestFromPage(url, incoming.HttpMethod, body, incoming.Headers);
             if (result.Failed)
             {
                 Write(context.Response, 404, "text/plain; charset=UTF-8", Encoding.UTF8.GetBytes(url + ": " + result.ErrorText));

@@ -131,7 +131,7 @@ namespace CefSharp
                 var response = new Response();
                 long responseLength;
                 resourceHandler.GetResponseHeaders(response, out responseLength);
-                byte[] body = ReadBody(resourceHandler);
+                byte[] body = Range(request, response, ReadBody(resourceHandler));
 
                 if (resourceRequestHandler != null)
                 {
@@ -177,6 +177,27 @@ namespace CefSharp
                     return body.ToArray();
                 }
             }
+        }
+
+        /// <summary>
+        /// As Chromium serves a Range header (bytes=first-[last]) from a handler's whole response:
+        /// the asked bytes, with 206.
+        /// </summary>
+        private static byte[] Range(IRequest request, Response response, byte[] body)
+        {
+            var range = System.Text.RegularExpressions.Regex.Match(request.Headers["Range"] ?? "", @"^bytes=(\d+)-(\d*)$");
+            if (!range.Success || response.StatusCode != 200 || long.Parse(range.Groups[1].Value) >= body.Length)
+            {
+                return body;
+            }
+            long first = long.Parse(range.Groups[1].Value);
+            long last = range.Groups[2].Value == "" ? body.Length - 1 : Math.Min(long.Parse(range.Groups[2].Value), body.Length - 1);
+            response.StatusCode = 206;
+            response.StatusText = "Partial Content";
+            response.Headers["Content-Range"] = "bytes " + first + "-" + last + "/" + body.Length;
+            var part = new byte[Math.Max(0, last - first + 1)];
+            Array.Copy(body, first, part, 0, part.Length);
+            return part;
         }
 
         /// <summary>
