@@ -97,7 +97,7 @@ namespace Valvavel.Tests
         }
 
         [Fact]
-        public void AnIdentifierWithCapitalsServesItsStartPageAndApi()
+        public void AnIdentifierWithCapitalsLoadsItsStartPageFromContent()
         {
             Assert.EndsWith("Api-Test-PLAYER/content/init.html", player.WaitForPage());
             Assert.Equal(200, player.Request("<id>/content/init.html").Status);
