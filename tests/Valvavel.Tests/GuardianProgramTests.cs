@@ -1,6 +1,8 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Net;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Xunit;
 
@@ -9,6 +11,9 @@ namespace Valvavel.Tests
     public class GuardianProgramTests
     {
         private static readonly string Folder = PlayerProcess.ProductFolder;
+
+        // The stand-ins for the Windows programs the Guardian runs by name, on the path as the README sets it.
+        private static readonly string Stubs = Path.GetFullPath(Path.Combine(Folder, "..", "stubs", "bin"));
 
         private static readonly System.Text.StringBuilder output = new System.Text.StringBuilder();
 
@@ -23,6 +28,7 @@ namespace Valvavel.Tests
             };
             start.EnvironmentVariables[GuardianFixture.UrlVariable] = url;
             start.EnvironmentVariables["MONO_IOMAP"] = "all";
+            start.EnvironmentVariables["PATH"] = Stubs + ":" + Environment.GetEnvironmentVariable("PATH");
             // The console mode reads its Escape key from a terminal.
             start.EnvironmentVariables["TERM"] = "xterm";
             Process process = Process.Start(start);
@@ -75,13 +81,112 @@ namespace Valvavel.Tests
             LogFrom(url, "Guardian Core stopped");
 
             url = GuardianFixture.FreeAddress();
+            Stop(StartService(url));
+            LogFrom(url, "Guardian Core stopped");
+        }
+
+        /// <summary>
+        /// The Guardian under mono-service, as the README runs it, once its core has started.
+        /// </summary>
+        private static Process StartService(string url)
+        {
             string lockFile = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".lock");
             string monoService = Path.Combine(Path.GetDirectoryName(typeof(object).Assembly.Location), "mono-service.exe");
             Process service = Start("mono", "\"" + monoService + "\" -l:" + lockFile + " \"Valvavel Player Guardian.exe\"", url);
             LogFrom(url, "Guardian Core started");
+            return service;
+        }
+
+        private static void Stop(Process service)
+        {
             Process.Start("kill", service.Id.ToString()).WaitForExit();
             Assert.True(service.WaitForExit(20000));
-            LogFrom(url, "Guardian Core stopped");
+        }
+
+        // A player started from the same shell as the Guardian, with its page loaded.
+        private static PlayerProcess PlayerOf(string url)
+        {
+            Environment.SetEnvironmentVariable(GuardianFixture.UrlVariable, url);
+            PlayerProcess player = new PlayerProcess("");
+            Environment.SetEnvironmentVariable(GuardianFixture.UrlVariable, null);
+            player.WaitForPage();
+            return player;
+        }
+
+        // What the node server at address answers, or null while nothing answers there.
+        private static string Get(string address)
+        {
+            using (WebClient client = new WebClient())
+            {
+                try
+                {
+                    return client.DownloadString(address);
+                }
+                catch (WebException)
+                {
+                    return null;
+                }
+            }
+        }
+
+        [Fact]
+        public void TheGuardiansNodeServerAnswersAtTheAddressPlayersGetAndIsStartedAgainWhenKilled()
+        {
+            string url = GuardianFixture.FreeAddress();
+            Process service = StartService(url);
+            DateTime started = DateTime.Now;
+            try
+            {
+                using (PlayerProcess player = PlayerOf(url))
+                {
+                    string address = player.Request("<id>/api/getnodeaddress", "{}").Body;
+                    Assert.Contains("Got following node address from guardian " + address, player.Log);
+                    string first = Get(address);
+                    Assert.StartsWith("node server stand-in", first);
+
+                    // The Guardian's check, 30 s after the start, finds its server running and leaves it.
+                    Thread.Sleep(TimeSpan.FromTicks(Math.Max(0, (started.AddSeconds(35) - DateTime.Now).Ticks)));
+                    Assert.Equal(first, Get(address));
+
+                    Process.GetProcessById(int.Parse(Regex.Match(first, @"pid (\d+)").Groups[1].Value)).Kill();
+                    string again = null;
+                    DateTime end = DateTime.Now.AddSeconds(40);
+                    while ((again == null || again == first) && DateTime.Now < end)
+                    {
+                        Thread.Sleep(500);
+                        again = Get("http://localhost:" + File.ReadAllLines(Path.Combine(Folder, "snapshot", ".env"))[0].Substring("WEB_PORT=".Length));
+                    }
+                    Assert.StartsWith("node server stand-in", again);
+                    Assert.NotEqual(first, again);
+                }
+            }
+            finally
+            {
+                Stop(service);
+            }
+        }
+
+        [Fact]
+        public void APlayersRestartComputerRunsShutdownToRestart()
+        {
+            string record = Path.Combine(Stubs, "shutdown.log");
+            File.Delete(record);
+            string url = GuardianFixture.FreeAddress();
+            Process service = StartService(url);
+            try
+            {
+                using (PlayerProcess player = PlayerOf(url))
+                {
+                    player.Request("<id>/api/restartcomputer", "{}");
+                    LogFrom(url, "Restarting initiated");
+                    Assert.Equal(new[] { "restart /r /f /t 0" }, File.ReadAllLines(record));
+                }
+            }
+            finally
+            {
+                Stop(service);
+                File.Delete(record);
+            }
         }
     }
 }

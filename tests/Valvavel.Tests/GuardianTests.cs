@@ -105,8 +105,6 @@ namespace Valvavel.Tests
             guardian.UpdateSettings("player-2", JsonConvert.SerializeObject(new PlayerSettings()));
             guardian.SetDisplayState("player-2", false);
             guardian.HideBlankScreen("player-2");
-            // No node server is installed here.
-            Assert.True(string.IsNullOrEmpty(guardian.GetNodeAddress()));
             Assert.Contains(guardian.GetWatchGuardEvents(), e => e.GetEvent() == WatchGuardEventTypes.STATUS);
 
             guardian.UnRegisterPlayer("player-2", false);
