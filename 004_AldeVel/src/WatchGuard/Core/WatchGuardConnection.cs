@@ -32,6 +32,16 @@ namespace WatchGuard.Core
         public static List<int> PortNumbers = new int[] {80, 34890, 34892, 34895, 34900}.ToList<int>();
 		private static IPlayerWatchGuardServices _playerWatchGuardServicesInstance;
 
+        // VALVAVEL_WATCHGUARD_PORT, where set, is dialled first, and so is where WatchGuard hosts.
+        static WatchGuardConnection()
+        {
+            string port = Environment.GetEnvironmentVariable("VALVAVEL_WATCHGUARD_PORT");
+            if (!string.IsNullOrEmpty(port))
+            {
+                PortNumbers.Insert(0, int.Parse(port));
+            }
+        }
+
         private WatchGuardConnection()
 		{
 		}
@@ -143,7 +153,7 @@ namespace WatchGuard.Core
                     foreach (int portNumber in PortNumbers) {
                         try
                         {
-                            string WatchGuardUri = "net.pipe://localhost/Player10Guardian";
+                            string WatchGuardUri = "http://localhost:" + portNumber + "/WatchGuard";
 
                             ChannelFactory<IPlayerWatchGuardServices> watchgFactory = new ChannelFactory<IPlayerWatchGuardServices>
                             (new BasicHttpBinding(), new EndpointAddress(WatchGuardUri));
