@@ -196,6 +196,8 @@ namespace Valvavel.WinPlayer
             {
                 configuration.Init(args);
             }
+            // The program the Guardian has WatchGuard start again.
+            configuration.PlayerSettings.FileName = Application.ExecutablePath;
             SetSupportedTlsVersions();
 
 
