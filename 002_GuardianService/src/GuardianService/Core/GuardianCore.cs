@@ -186,7 +186,12 @@ namespace GuardianService.Core
                 // is no longer the same file as the staged Guardian copy.
                 var currentPlayerExe = new FileInfo(Path.Combine(PlayerInstallationDir, "Valvavel Player Guardian.exe"));
                 var stagedGuardianExe = new FileInfo(Path.Combine(Path.Combine(PlayerInstallationDir, "Guardian"), "Valvavel Player Guardian.exe"));
-                if (currentPlayerExe.Exists && stagedGuardianExe.Exists && currentPlayerExe.Length != stagedGuardianExe.Length)
+                if (!currentPlayerExe.Exists || !stagedGuardianExe.Exists)
+                {
+                    log.Info("Not upgraded: " + currentPlayerExe.FullName + " and " + stagedGuardianExe.FullName + " are not both there");
+                    return;
+                }
+                if (currentPlayerExe.Length != stagedGuardianExe.Length)
                 {
                     log.Error("Upgrade must have failed since sizes does not match between " + currentPlayerExe.FullName + " and " + stagedGuardianExe.FullName);
                     return;
@@ -695,7 +700,10 @@ namespace GuardianService.Core
                         log.Debug("Check if player " + player.Identifier + " with process id " + player.ProcessId + " i still avlive");
                     }
 
-                    Process.GetProcessById(player.ProcessId);
+                    if (Process.GetProcessById(player.ProcessId).HasExited)
+                    {
+                        throw new ArgumentException("Process " + player.ProcessId + " has exited");
+                    }
 
                     if (DateTime.Now.Add(playerTimeout.Negate()) > player.LastPlayerAliveTime || 
                         ((player.LastPlayerAliveTime == DateTime.MaxValue) && player.RegisterTime.Add(TimeBeforePlayerRestart) < DateTime.Now))
@@ -720,12 +728,16 @@ namespace GuardianService.Core
                                 }
                             }
                             log.Info("Do scheduled restart");
-                            lastScheduledRestart.Remove(player.Identifier);
-                            lastScheduledRestart.Add(player.Identifier, player.nextReboot);
                             RestartPlayer(player.Identifier);
+                            // A restart that stopped the player is done; a failed one is tried again.
+                            if (!players.Contains(player))
+                            {
+                                lastScheduledRestart.Remove(player.Identifier);
+                                lastScheduledRestart.Add(player.Identifier, player.nextReboot);
+                            }
                             break;
                         }
-                        else
+                        else if (player.Settings != null)
                         {
                             if (player.Settings.Settings.hideTaskbar)
                             {
@@ -945,7 +957,7 @@ namespace GuardianService.Core
                 {
                     log.Info("Unregister all players");
 
-                    players.ForEach(a => UnRegisterPlayer(a.Identifier, keepwatchguard));
+                    players.ToList().ForEach(a => UnRegisterPlayer(a.Identifier, keepwatchguard));
                 }
                 else
                 {
@@ -1480,7 +1492,7 @@ namespace GuardianService.Core
             log.Info("Stopping the Player...");
             if (player == null)
             {
-                System.Threading.Tasks.Parallel.ForEach<Player>(players, (a) => StopPlayer(a, keepWatchGuard));
+                System.Threading.Tasks.Parallel.ForEach<Player>(players.ToList(), (a) => StopPlayer(a, keepWatchGuard));
                 return;
             }
             log.Info("Check for player " + player.Identifier + " to stop by itself");
@@ -1611,8 +1623,6 @@ namespace GuardianService.Core
             try
             {
                 Process process = new Process();
-                process.StartInfo.RedirectStandardOutput = true;
-                process.StartInfo.RedirectStandardError = true;
                 process.StartInfo.UseShellExecute = false;
                 process.StartInfo.CreateNoWindow = true;
                 process.StartInfo.Verb = "runas";
@@ -1660,9 +1670,10 @@ namespace GuardianService.Core
             p.OutputDataReceived += new DataReceivedEventHandler(proc_OutputDataReceived);
 
 
+            bool started = false;
             try
             {
-                p.Start();
+                started = p.Start();
                 DateTime timeout = DateTime.Now.AddSeconds(10);
                 while (!p.WaitForExit(100))
                 {
@@ -1681,7 +1692,7 @@ namespace GuardianService.Core
             p.ErrorDataReceived -= new DataReceivedEventHandler(proc_ErrorDataReceived);
             p.OutputDataReceived -= new DataReceivedEventHandler(proc_OutputDataReceived);
             
-            if (!p.HasExited)
+            if (started && !p.HasExited)
             {
                 try
                 {
