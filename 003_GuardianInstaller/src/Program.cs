@@ -223,9 +223,10 @@ namespace GuardianInstaller
 
                 // Since we're copying the guardian service to a different folder, we need to put the watchguard.exe too
                 System.IO.FileInfo watchGuardFile = new FileInfo(Path.Combine(Path.GetDirectoryName(myApplicationPath), "WatchGuard.exe"));
-                // The new WatchGuard.exe is copied only after the service has been started, and it
-                // overwrites any file of the same name.
-                watchGuardFile.CopyTo(Path.Combine(guardianDir.FullName, watchGuardFile.Name), true);
+                // The new WatchGuard.exe, when it is there, is copied only after the service has been
+                // started, and it overwrites any file of the same name.
+                if (watchGuardFile.Exists)
+                    watchGuardFile.CopyTo(Path.Combine(guardianDir.FullName, watchGuardFile.Name), true);
             }
             catch (Exception ex)
             {
