@@ -1,7 +1,7 @@
 /*
  * WatchGuard.exe "<log folder>" <log level>: the player starts it from its Guardian folder. It runs
  * in the user's session and does there what the Guardian service asks for through its events. It
- * logs to Log.txt in the given folder.
+ * logs to WatchGuard.txt in the given folder.
  */
 using log4net;
 using System;
@@ -32,7 +32,7 @@ namespace WatchGuard
         }
 
         /// <summary>
-        /// Writes log.config into the log folder from the template, with the level it is given each
+        /// Writes WatchGuard.log.config into the log folder from the template, with the level it is given each
         /// start (the player restarts WatchGuard when its level changes).
         /// </summary>
         private static void InitLogger(string logDir, string logLevel)
@@ -45,8 +45,9 @@ namespace WatchGuard
                 {
                     contents = reader.ReadToEnd();
                 }
-                FileInfo fileLogConfig = new FileInfo(Path.Combine(logDir, "log.config"));
-                File.WriteAllText(fileLogConfig.FullName, contents.Replace("[LOG_DIR]", logDir).Replace("[LOG_LEVEL]", string.IsNullOrEmpty(logLevel) ? "INFO" : logLevel));
+                // The player may log to the same folder: WatchGuard keeps files of its own there.
+                FileInfo fileLogConfig = new FileInfo(Path.Combine(logDir, "WatchGuard.log.config"));
+                File.WriteAllText(fileLogConfig.FullName, contents.Replace("Log.txt", "WatchGuard.txt").Replace("[LOG_DIR]", logDir).Replace("[LOG_LEVEL]", string.IsNullOrEmpty(logLevel) ? "INFO" : logLevel));
                 log4net.Config.XmlConfigurator.Configure(fileLogConfig);
             }
             catch (Exception)
