@@ -122,7 +122,8 @@ namespace Valvavel.Tests
             Process process = PlayerStandIn();
             Register("player-3", process);
 
-            // Without WatchGuard asking for its events the Guardian refuses to restart.
+            // Without WatchGuard asking for its events (within 5 s) the Guardian refuses to restart.
+            Thread.Sleep(5000);
             guardian.RestartPlayer("player-3");
             Assert.False(process.HasExited);
 
@@ -166,6 +167,67 @@ namespace Valvavel.Tests
             Assert.Contains(events, e => e.GetEvent() == WatchGuardEventTypes.START && e.Identifier == "*");
             Assert.True(msi.Exists);
             msi.Delete();
+        }
+
+        [Fact]
+        public void APlayerRegisteredWithoutSettingsDoesNotStopTheWatch()
+        {
+            Process first = PlayerStandIn(), second = PlayerStandIn();
+            guardian.RegisterPlayer("player-6", "player", first.Id);
+            Register("player-7", second);
+            second.Kill();
+
+            // The Guardian goes on watching after the player without settings: it restarts the dead one.
+            DateTime end = DateTime.Now.AddSeconds(20);
+            bool started = false;
+            while (!started && DateTime.Now < end)
+            {
+                started = guardian.GetWatchGuardEvents().Exists(e => e.GetEvent() == WatchGuardEventTypes.START && e.Identifier == "player-7.exe");
+                Thread.Sleep(500);
+            }
+            guardian.UnRegisterPlayer("player-6", true);
+            first.Kill();
+            Assert.True(started);
+        }
+
+        [Fact]
+        public void UnregisteringAllUnregistersEveryPlayer()
+        {
+            Process first = PlayerStandIn(), second = PlayerStandIn();
+            Register("player-8", first);
+            Register("player-9", second);
+
+            guardian.UnRegisterPlayer("*", true);
+
+            Assert.False(guardian.IsRegistered("player-8"));
+            Assert.False(guardian.IsRegistered("player-9"));
+            first.Kill();
+            second.Kill();
+        }
+
+        [Fact]
+        public void AnUpgradeGoesOnWhenItsScriptCannotStartAndStopsEveryPlayer()
+        {
+            Process first = PlayerStandIn(), second = PlayerStandIn();
+            Register("player-10", first);
+            Register("player-11", second);
+            FileInfo msi = new FileInfo(Path.GetTempFileName());
+            string cmd = Path.Combine(fixture.Programs, "cmd.exe");
+            File.Move(cmd, cmd + ".away");
+            try
+            {
+                guardian.GetWatchGuardEvents();
+                guardian.UpgradePlayer("player-10", msi);
+            }
+            finally
+            {
+                File.Move(cmd + ".away", cmd);
+                msi.Delete();
+            }
+
+            Assert.True(first.HasExited);
+            Assert.True(second.HasExited);
+            Assert.Contains(guardian.GetWatchGuardEvents(), e => e.GetEvent() == WatchGuardEventTypes.START && e.Identifier == "*");
         }
 
         // The players the Guardian watches, from the Guardian itself.
