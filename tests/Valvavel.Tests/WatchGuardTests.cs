@@ -85,6 +85,8 @@ namespace Valvavel.Tests
             finally
             {
                 Environment.SetEnvironmentVariable(PortVariable, null);
+                // Other players' tests run without a Guardian, so without a WatchGuard.
+                Directory.Delete(guardianDir, true);
             }
         }
 
