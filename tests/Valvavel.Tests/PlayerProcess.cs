@@ -122,7 +122,8 @@ namespace Valvavel.Tests
             if (!Process.HasExited)
             {
                 Process.Kill();
-                Process.WaitForExit();
+                // Bounded: a WatchGuard the player started keeps its output pipe open.
+                Process.WaitForExit(15000);
             }
             Directory.Delete(DataFolder, true);
         }
