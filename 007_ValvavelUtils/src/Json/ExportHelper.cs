@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.Data.Entity.Infrastructure.Pluralization;
+using System.Data.Entity.Design.PluralizationServices;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
@@ -22,8 +22,7 @@ namespace Valvavel.Utils.Json
     public class ExportHelper
     {
         protected static log4net.ILog log = log4net.LogManager.GetLogger(typeof(ExportHelper));
-        // Mono has no System.Data.Entity.Design; EF6's English service is the same pluralizer.
-        private static IPluralizationService pluralizationService = new EnglishPluralizationService();
+        private static PluralizationService pluralizationService = PluralizationService.CreateService(new System.Globalization.CultureInfo("en-US"));
 
         /// <summary>
         /// Returns a read stream on the archive and the caller must dispose it; the temp folder is
