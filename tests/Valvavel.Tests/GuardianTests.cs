@@ -46,13 +46,18 @@ namespace Valvavel.Tests
                 Thread.Sleep(200);
         }
 
-        public static string FreeAddress()
+        public static int FreePort()
         {
             TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             int port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
-            return "net.tcp://127.0.0.1:" + port + "/Player10Guardian";
+            return port;
+        }
+
+        public static string FreeAddress()
+        {
+            return "net.tcp://127.0.0.1:" + FreePort() + "/Player10Guardian";
         }
 
         public object Core

@@ -1,7 +1,5 @@
 using System;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using AldeVel.Models;
 using Newtonsoft.Json;
 using Valvavel.Utils.Client;
@@ -14,10 +12,7 @@ namespace Valvavel.Tests
         [Fact]
         public void TheServerClientSignsInAndCreatesListsGetsUpdatesAndDeletesPlayers()
         {
-            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
-            free.Start();
-            int port = ((IPEndPoint)free.LocalEndpoint).Port;
-            free.Stop();
+            int port = GuardianFixture.FreePort();
             string url = "http://127.0.0.1:" + port;
             var server = new ContentServer.ContentServer(port, "admin", "secret", "players");
             var defaults = JsonConvert.DefaultSettings;

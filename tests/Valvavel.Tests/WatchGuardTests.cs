@@ -3,8 +3,6 @@ using System.Collections;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
 using GuardianService.Core;
@@ -25,15 +23,6 @@ namespace Valvavel.Tests
         public WatchGuardTests(GuardianFixture fixture)
         {
             this.fixture = fixture;
-        }
-
-        private static int FreePort()
-        {
-            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
         }
 
         private static void Until(Func<bool> done)
@@ -64,7 +53,7 @@ namespace Valvavel.Tests
             string guardianDir = Directory.CreateDirectory(Path.Combine(PlayerProcess.ProductFolder, "Guardian")).FullName;
             foreach (string file in new[] { "WatchGuard.exe", "PlayerContracts.dll", "log4net.dll", "Newtonsoft.Json.dll" })
                 File.Copy(Path.Combine(PlayerProcess.ProductFolder, file), Path.Combine(guardianDir, file), true);
-            Environment.SetEnvironmentVariable(PortVariable, FreePort().ToString());
+            Environment.SetEnvironmentVariable(PortVariable, GuardianFixture.FreePort().ToString());
             try
             {
                 using (PlayerProcess player = new PlayerProcess(""))
@@ -98,7 +87,7 @@ namespace Valvavel.Tests
         [Fact]
         public void ItsServiceStartsTheProgramNamedAndStopsItAndOnlyOneHoldsTheAddress()
         {
-            int port = FreePort();
+            int port = GuardianFixture.FreePort();
             string logDir = Path.Combine(Path.GetTempPath(), "valvavel-watchguard-" + Guid.NewGuid());
             Process watchGuard = StartWatchGuard(port, logDir);
             Until(() => File.Exists(Path.Combine(logDir, "WatchGuard.txt")) && File.ReadAllText(Path.Combine(logDir, "WatchGuard.txt")).Contains("Host opened"));

@@ -16,7 +16,7 @@ namespace Valvavel.Tests
     {
         public static readonly string Scripts = Path.Combine(PlayerProcess.ProductFolder, "scripts");
         public readonly PlayerProcess Player;
-        public readonly string Server = "http://127.0.0.1:" + FreePort() + "/";
+        public readonly string Server = "http://127.0.0.1:" + GuardianFixture.FreePort() + "/";
         private readonly HttpListener listener = new HttpListener();
 
         public ApiPlayer()
@@ -28,15 +28,6 @@ namespace Valvavel.Tests
             Environment.SetEnvironmentVariable("PATH", Path.Combine(PlayerProcess.ProductFolder, "..", "stubs", "bin") + ":" + Environment.GetEnvironmentVariable("PATH"));
             Player = new PlayerProcess("", "{ \"Settings\": { \"Identifier\": \"Api-Test-PLAYER\", \"UseHttps\": false } }");
             Player.WaitForPage();
-        }
-
-        private static int FreePort()
-        {
-            var probe = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            return port;
         }
 
         private void Serve()
