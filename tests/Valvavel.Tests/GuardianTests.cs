@@ -65,6 +65,12 @@ namespace Valvavel.Tests
             get { return host.GetField("core").GetValue(null); }
         }
 
+        // The players the Guardian watches, from the Guardian itself.
+        public object[] Watched()
+        {
+            return ((IEnumerable)Core.GetType().GetField("players", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Core)).Cast<object>().ToArray();
+        }
+
         public void Dispose()
         {
             Core.GetType().GetMethod("Stop", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Core, null);
@@ -233,12 +239,6 @@ namespace Valvavel.Tests
             Assert.Contains(guardian.GetWatchGuardEvents(), e => e.GetEvent() == WatchGuardEventTypes.START && e.Identifier == "*");
         }
 
-        // The players the Guardian watches, from the Guardian itself.
-        private object[] Watched()
-        {
-            return ((IEnumerable)fixture.Core.GetType().GetField("players", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(fixture.Core)).Cast<object>().ToArray();
-        }
-
         [Fact]
         public void APlayerRegistersKeepsAliveAndUnregistersWhenItStops()
         {
@@ -246,9 +246,9 @@ namespace Valvavel.Tests
             {
                 player.WaitForPage();
                 DateTime end = DateTime.Now.AddSeconds(20);
-                while (Watched().Length == 0 && DateTime.Now < end)
+                while (fixture.Watched().Length == 0 && DateTime.Now < end)
                     Thread.Sleep(200);
-                object registered = Watched().Single();
+                object registered = fixture.Watched().Single();
                 Assert.Equal(player.Identifier, registered.GetType().GetField("Identifier").GetValue(registered));
 
                 player.Request("<id>/api/sendheartbeat", "{}");
@@ -258,7 +258,7 @@ namespace Valvavel.Tests
 
                 player.Request("<id>/api/exit", "{}");
                 Assert.True(player.WaitForExit());
-                Assert.Empty(Watched());
+                Assert.Empty(fixture.Watched());
             }
         }
     }

@@ -1,9 +1,7 @@
 using System;
-using System.Collections;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 using GuardianService.Core;
 using WatchGuard.Core;
@@ -59,11 +57,11 @@ namespace Valvavel.Tests
                 using (PlayerProcess player = new PlayerProcess(""))
                 {
                     player.WaitForPage();
-                    Until(() => Watched().Length == 1 && File.Exists(Path.Combine(player.DataFolder, "logs", "WatchGuard.txt")));
+                    Until(() => fixture.Watched().Length == 1 && File.Exists(Path.Combine(player.DataFolder, "logs", "WatchGuard.txt")));
                     player.Process.Kill();
 
-                    Until(() => Watched().Any(p => (int)p.GetType().GetField("ProcessId").GetValue(p) != player.Process.Id));
-                    int again = (int)Watched().Single().GetType().GetField("ProcessId").GetValue(Watched().Single());
+                    Until(() => fixture.Watched().Any(p => (int)p.GetType().GetField("ProcessId").GetValue(p) != player.Process.Id));
+                    int again = (int)fixture.Watched().Single().GetType().GetField("ProcessId").GetValue(fixture.Watched().Single());
                     Process.GetProcessById(again).Kill();
                     GuardianConnection.PlayerGuardianServicesInstance.UnRegisterPlayer("*", false);
                     string log = Path.Combine(player.DataFolder, "logs", "WatchGuard.txt");
@@ -77,11 +75,6 @@ namespace Valvavel.Tests
                 // Other players' tests run without a Guardian, so without a WatchGuard.
                 Directory.Delete(guardianDir, true);
             }
-        }
-
-        private object[] Watched()
-        {
-            return ((IEnumerable)fixture.Core.GetType().GetField("players", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(fixture.Core)).Cast<object>().ToArray();
         }
 
         [Fact]
