@@ -103,13 +103,14 @@ namespace Valvavel.Tests
             Assert.True(service.WaitForExit(20000));
         }
 
-        // A player started from the same shell as the Guardian, with its page loaded.
+        // A player started from the same shell as the Guardian, with its page loaded and connected to it.
         private static PlayerProcess PlayerOf(string url)
         {
             Environment.SetEnvironmentVariable(GuardianFixture.UrlVariable, url);
             PlayerProcess player = new PlayerProcess("");
             Environment.SetEnvironmentVariable(GuardianFixture.UrlVariable, null);
             player.WaitForPage();
+            Assert.True(SpinWait.SpinUntil(() => player.Log.Contains("Register player "), 30000));
             return player;
         }
 
