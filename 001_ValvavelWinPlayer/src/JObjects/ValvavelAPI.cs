@@ -239,9 +239,10 @@ namespace Valvavel.WinPlayer.JObjects
                 }
 
             }
-            catch (Exception)
+            catch (Exception e)
             {
-
+                log.Warn("Failed to update settings with error", e);
+                return false;
             }
             return true;
         }
