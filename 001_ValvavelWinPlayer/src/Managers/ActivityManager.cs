@@ -67,8 +67,8 @@ namespace Valvavel.WinPlayer.Managers
             if (!_run)
             {
                 log.Info("Start ActivityManager");            
-                _run = true;
                 _update = new Thread(Update);
+                _run = true;
                 _update.Start();
             }
         }
@@ -89,12 +89,12 @@ namespace Valvavel.WinPlayer.Managers
         private void Update()
         {
             int nextUpdate = 0;
-            while (_run) 
+            while (_run && _update == Thread.CurrentThread) 
             {
                 CheckTriggers();
                 
                 nextUpdate = Environment.TickCount + 1000;
-                while (_run && Environment.TickCount < nextUpdate)
+                while (_run && _update == Thread.CurrentThread && Environment.TickCount < nextUpdate)
                 {                    
                     Thread.Sleep(100);
                 }
@@ -103,18 +103,20 @@ namespace Valvavel.WinPlayer.Managers
 
         private void CheckTriggers()
         {
-            foreach (Trigger trigger in _triggers.Values)
+            List<Trigger> snapshot;
+            lock (_triggers) snapshot = new List<Trigger>(_triggers.Values);
+            foreach (Trigger trigger in snapshot)
             {
                 // Remember the state before the checks so a change can be detected below.
                 bool state = trigger.Active;
                 // A trigger fires once when the idle time reaches its timeout, e.g. last activity
                 // at tick 5000 with a 30000 ms timeout fires at tick 35000 or later.
-                if (!trigger.Active && _lastActivity + trigger.Timeout <= Environment.TickCount)
+                if (!trigger.Active && unchecked(Environment.TickCount - _lastActivity) >= trigger.Timeout)
                 {
                     log.Info($"Trigger {trigger.TriggerName} has reached inactivity timeout of {trigger.Timeout}ms. Activate trigger");
                     trigger.Active = true;
                 }
-                else if (trigger.Active && _lastActivity + trigger.Timeout >= Environment.TickCount)
+                else if (trigger.Active && unchecked(Environment.TickCount - _lastActivity) <= trigger.Timeout)
                 {
                     log.Info("Trigger " + trigger.TriggerName + " has been reset by user activity. Stop trigger");
                     trigger.Active = false;
@@ -144,6 +146,7 @@ namespace Valvavel.WinPlayer.Managers
 
             // A null or empty name or a timeout of zero or less is ignored after the timer reset.
             if (!string.IsNullOrEmpty(triggerName) && timeout > 0)
+            lock (_triggers)
             {
                 // Re-registering an existing name replaces its timeout and deactivates it without
                 // raising the event.
@@ -170,7 +173,7 @@ namespace Valvavel.WinPlayer.Managers
         internal void ClearTriggers()
         {
             log.Info("Clear and remove all inactivity triggers");
-            _triggers.Clear();
+            lock (_triggers) _triggers.Clear();
             // Clearing also stops the loop, so registering a new trigger afterwards starts a fresh
             // thread.
             Stop();
