@@ -200,7 +200,10 @@ namespace Valvavel.WinPlayer.Managers
 
             if (!string.IsNullOrEmpty(sSize))
             {
-                long.TryParse(sSize, out fileSize);
+                if (!long.TryParse(sSize, out fileSize))
+                {
+                    fileSize = -1;
+                }
             }
 
             var file = new MediaFile(source, destination, fileSize);
