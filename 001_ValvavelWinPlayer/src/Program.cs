@@ -87,7 +87,8 @@ namespace Valvavel.WinPlayer
                             Log("Autostart is true. Start player " + pc.PlayerSettings.Settings.Identifier);
                         }
                     }
-                    else if (arguments.Exists(a => a.ToLower().Equals("/url")) && args.Length >= 2)
+                    else if (arguments.Exists(a => a.ToLower().Equals("/url")) && args.Length >= 2 &&
+                        arguments.FindIndex(a => a.ToLower().Equals("/url")) < arguments.Count - 1)
                     {
                         Log("Start player with external link for testing");
                         PlayerConfiguration pc = PlayerConfiguration.Instance;
@@ -148,9 +149,10 @@ namespace Valvavel.WinPlayer
                 Log("Stop player");
                 return 0;
             }
-            catch(Exception)
+            catch(Exception ex)
             {
-                // Any failure ends with exit code 1, without writing a log entry.
+                // Any failure ends with exit code 1, after its cause is logged.
+                Log(ex.ToString(), 0, EventLogEntryType.Error);
                 return 1;
             }
         }
