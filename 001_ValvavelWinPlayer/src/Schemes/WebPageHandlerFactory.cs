@@ -33,8 +33,11 @@ namespace Valvavel.WinPlayer.Schemes
         {
             Uri url = new Uri(request.Url);
             string path = url.AbsolutePath.Substring(1);
-            // A path without a second slash makes IndexOf return -1 and Substring throw, so the
-            // url must have at least a folder and a file part.
+            // A path without a second slash has no folder part, so it is answered as not found.
+            if (path.IndexOf("/") < 0)
+            {
+                return ResourceHandler.ForErrorMessage("File Not Found - " + request.Url, System.Net.HttpStatusCode.NotFound);
+            }
             string relative = path.Substring(0, path.IndexOf("/"));
             path = path.Substring(path.IndexOf("/") + 1);
             string fileRootFolder=null;
@@ -58,7 +61,8 @@ namespace Valvavel.WinPlayer.Schemes
             // any path that leaves the root folder.
             string file = Path.GetFullPath(Path.Combine(fileRootFolder, System.Net.WebUtility.UrlDecode(path)));
 
-            if (file.StartsWith(fileRootFolder, StringComparison.OrdinalIgnoreCase) && File.Exists(file))
+            string rootPrefix = fileRootFolder.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
+            if (file.StartsWith(rootPrefix, StringComparison.OrdinalIgnoreCase) && File.Exists(file))
             {
                 // The stream is disposed by the handler; the share mode lets other processes keep
                 // reading or deleting the file while it is served.
