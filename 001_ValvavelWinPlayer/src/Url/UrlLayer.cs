@@ -452,6 +452,7 @@ namespace Valvavel.WinPlayer.Url
         {
             log.Debug(Environment.TickCount + " Remove the layer panel");
             List<UrlControl> playerControlsToDispose = new List<UrlControl>();
+            bool disposeStarted = false;
 
             // The loop goes on until the queue is empty. When called off the UI thread, each
             // control is dequeued on the UI thread, and each wait is capped at 500 ms.
@@ -470,9 +471,21 @@ namespace Valvavel.WinPlayer.Url
                             current.SendToBack();
                             _form.Controls.Remove(current);
                             // playerControlsToDispose is a plain List filled by UI-thread
-                            // callbacks. The background task reads it only after the loop, and a
-                            // callback that outlives its 500 ms wait could still add to it later.
-                            playerControlsToDispose.Add(current);
+                            // callbacks. A callback that runs after the background task has taken
+                            // its copy disposes the control itself.
+                            lock (playerControlsToDispose)
+                            {
+                                if (!disposeStarted)
+                                {
+                                    playerControlsToDispose.Add(current);
+                                    current = null;
+                                }
+                            }
+
+                            if (current != null && !current.IsDisposed)
+                            {
+                                current.Dispose();
+                            }
                         }
                     }), completion, "Failed to remove url control");
                     completion.Task.Wait(500);
@@ -495,7 +508,14 @@ namespace Valvavel.WinPlayer.Url
             {
                 Thread.Sleep(100);
 
-                foreach (UrlControl urlControl in playerControlsToDispose)
+                List<UrlControl> controlsSnapshot;
+                lock (playerControlsToDispose)
+                {
+                    disposeStarted = true;
+                    controlsSnapshot = playerControlsToDispose.ToList();
+                }
+
+                foreach (UrlControl urlControl in controlsSnapshot)
                 {
                     try
                     {
