@@ -48,6 +48,12 @@ namespace Valvavel.WinPlayer.Url
                 // Play arrived before prepare, so remember it; a second early play for the same
                 // layer adds nothing.
                 playEvents.TryAdd(layerId, true);
+                bool pending;
+                if (browsers.TryGetValue(layerId, out player) && playEvents.TryRemove(layerId, out pending))
+                {
+                    player.Play();
+                    return true;
+                }
             }
             catch(Exception ex)
             {
@@ -124,7 +130,7 @@ namespace Valvavel.WinPlayer.Url
                 {
                     player = new UrlLayer(dataObject, _form);
                     // TryAdd can lose a race with another prepare for the same layer; the locally
-                    // built player still gets the url but is not the registered one.
+                    // built player is then removed and the registered one gets the url.
                     if (browsers.TryAdd(layerId, player))
                     {
                         log.Debug("Added prepp url");
@@ -132,6 +138,8 @@ namespace Valvavel.WinPlayer.Url
                     else
                     {
                         log.Debug("Failed to add prepUrl don´t do anything it should be ok");
+                        player.Remove();
+                        browsers.TryGetValue(layerId, out player);
                     }
                 }
                 if (player != null)
