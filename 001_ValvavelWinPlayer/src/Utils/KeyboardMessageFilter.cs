@@ -60,7 +60,11 @@ namespace Valvavel.WinPlayer.Utils
         private void SendKey(object data)
         {
             var arg = (KeyUpEventArgs) data;
-            KeyPress(this, arg);
+            var handler = KeyPress;
+            if (handler != null)
+            {
+                handler(this, arg);
+            }
         }
     }
 }
