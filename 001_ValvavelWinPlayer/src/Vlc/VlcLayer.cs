@@ -27,6 +27,8 @@ namespace Valvavel.WinPlayer.Vlc
         private bool initialized;
         readonly ILog log = LogManager.GetLogger(typeof(VlcLayer));
         private bool loaded;
+        private readonly object loadLock = new object();
+        private readonly HashSet<VlcControl> loadedControls = new HashSet<VlcControl>();
         private Rectangle layerSize;
         private int fitMode;
         private string aspectRatio = "1920:1080";
@@ -120,20 +122,23 @@ namespace Valvavel.WinPlayer.Vlc
                             {
                                 control.BringToFront();
                                 Vissible = true;
-                                // The loaded flag is set only by the first position change. If
-                                // that has not happened yet, startDirect makes the position
+                                // A clip is marked loaded only by its own first position change.
+                                // If that has not happened yet, startDirect makes the position
                                 // handler let the clip keep running instead of pausing it.
-                                if (loaded)
+                                lock (loadLock)
                                 {
-                                    log.Debug(Environment.TickCount.ToString() + " Start video " + control.Text);
-                                    control.Play();
-                                    control.IsRunning = true;
-                                    loaded = false;
-                                    startDirect = false;
-                                }
-                                else
-                                {
-                                    startDirect = true;
+                                    if (loadedControls.Remove(control))
+                                    {
+                                        log.Debug(Environment.TickCount.ToString() + " Start video " + control.Text);
+                                        control.Play();
+                                        control.IsRunning = true;
+                                        loaded = false;
+                                        startDirect = false;
+                                    }
+                                    else
+                                    {
+                                        startDirect = true;
+                                    }
                                 }
                             }
                             catch (Exception e)
@@ -461,7 +466,7 @@ namespace Valvavel.WinPlayer.Vlc
 
                 // Relative segments such as ".." are resolved before the prefix check, so a path
                 // that leaves media storage yields null.
-                string fullPath = Path.GetFullPath(Path.Combine(mediaStorage, url));
+                string fullPath = Path.GetFullPath(Path.Combine(basePath, url));
                 if (!fullPath.StartsWith(basePath, StringComparison.OrdinalIgnoreCase))
                     return null;
 
@@ -566,28 +571,32 @@ namespace Valvavel.WinPlayer.Vlc
 
             // Files are paused at position 0 on their first position change so they stay preloaded
             // until Play. Streams, and clips whose Play came before loading, keep running.
-            if (!startDirect && !videoPlayer.IsStream)
+            lock (loadLock)
             {
-                log.Debug(Environment.TickCount.ToString() + " Pause and wait for start command for " + videoPlayer.Text);
-                videoPlayer.Position = 0;
-                videoPlayer.Pause();
-                log.Debug(Environment.TickCount.ToString() + " set loaded to true");
-                loaded = true;
-            }
-            else
-            {
-                log.Debug(Environment.TickCount.ToString() + " Set loaded to false and continue run");
-                loaded = false;
-                log.Debug(Environment.TickCount.ToString() + " Continue to run " + videoPlayer.Text);
-                videoPlayer.IsRunning = true;
-
-                videoPlayer.BeginInvoke((MethodInvoker)delegate
+                if (!startDirect && !videoPlayer.IsStream)
                 {
-                    videoPlayer.BringToFront();
-                    Vissible = true;
-                });
+                    log.Debug(Environment.TickCount.ToString() + " Pause and wait for start command for " + videoPlayer.Text);
+                    videoPlayer.Position = 0;
+                    videoPlayer.Pause();
+                    log.Debug(Environment.TickCount.ToString() + " set loaded to true");
+                    loaded = true;
+                    loadedControls.Add(videoPlayer);
+                }
+                else
+                {
+                    log.Debug(Environment.TickCount.ToString() + " Set loaded to false and continue run");
+                    loaded = false;
+                    log.Debug(Environment.TickCount.ToString() + " Continue to run " + videoPlayer.Text);
+                    videoPlayer.IsRunning = true;
+
+                    videoPlayer.BeginInvoke((MethodInvoker)delegate
+                    {
+                        videoPlayer.BringToFront();
+                        Vissible = true;
+                    });
+                }
+                startDirect = false;
             }
-            startDirect = false;
             videoPlayer.VlcMediaPlayer.Audio.IsMute = videoPlayer.Muted;
         }
 
