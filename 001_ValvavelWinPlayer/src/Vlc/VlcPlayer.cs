@@ -195,6 +195,8 @@ namespace Valvavel.WinPlayer.Vlc
                     else
                     {
                         this.log.Debug("Failed to add prepVideo don´t do anything it should be ok");
+                        control.Remove();
+                        videos.TryGetValue(layer, out control);
                     }
                 }
 
