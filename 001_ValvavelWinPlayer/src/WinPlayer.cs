@@ -265,6 +265,7 @@ namespace Valvavel.WinPlayer
             {
                 _log.Error("Failed to intialize a critcial step. Can´t recover from this. Stopping player");
                 System.Windows.Forms.Application.Exit();
+                return;
             }
 
             AudioUtils.SaveAudioState();
@@ -331,7 +332,7 @@ namespace Valvavel.WinPlayer
                         }
                         if (key.Contains("="))
                         {
-                            var splitParts = key.Split("=".ToCharArray());
+                            var splitParts = key.Split("=".ToCharArray(), 2);
                             key = splitParts[0];
                             value = splitParts[1];
                         }
@@ -805,7 +806,11 @@ namespace Valvavel.WinPlayer
 
         public bool SetScreenBackground(string color)
         {
-            if (_form != null)
+            if (_form != null && _form.InvokeRequired)
+            {
+                _form.Invoke(new System.Action(() => _form.BackColor = System.Drawing.Color.FromArgb(255, System.Drawing.ColorTranslator.FromHtml(color))));
+            }
+            else if (_form != null)
             {
                 _form.BackColor = System.Drawing.Color.FromArgb(255, System.Drawing.ColorTranslator.FromHtml(color));
             }
