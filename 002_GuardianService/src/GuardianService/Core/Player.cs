@@ -40,7 +40,7 @@ namespace GuardianService.Core
                 TimeSpan settingsTS;
                 // If restartTime does not parse, the previous offset stays, which starts as zero
                 // (midnight).
-                if (TimeSpan.TryParse(this._settings.Settings.restartTime, out settingsTS))
+                if (this._settings.Settings != null && TimeSpan.TryParse(this._settings.Settings.restartTime, out settingsTS))
                 {
                     this.timeOffset = settingsTS;
                 }
