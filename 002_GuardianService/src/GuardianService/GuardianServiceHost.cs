@@ -15,6 +15,8 @@ namespace GuardianService
     internal class GuardianServiceHost : CmdLineService<GuardianCore>
     {
         public static GuardianCore core = null;
+        private static readonly object coreLock = new object();
+        private static bool stopRequested;
 
         public override string ServiceName
         {
@@ -25,19 +27,34 @@ namespace GuardianService
         protected override void OnStart(string[] args)
         {
             // OnStart returns at once while GuardianCore starts on its own thread.
+            lock (coreLock)
+            {
+                stopRequested = false;
+            }
             Thread server = new Thread(new ThreadStart(StartServer));
             server.Start();
         }
         public static void StartServer()
         {
-            core = new GuardianCore();
+            lock (coreLock)
+            {
+                if (stopRequested)
+                    return;
+                core = new GuardianCore();
+            }
+            // Start runs the core's loop until Stop, so it is called outside the lock.
             core.Start();
         }
 
         protected override void OnStop()
         {
             StopHosting();
-            core.Stop();
+            lock (coreLock)
+            {
+                stopRequested = true;
+                if (core != null)
+                    core.Stop();
+            }
         }
 
     }
