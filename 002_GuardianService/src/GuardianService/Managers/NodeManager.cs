@@ -143,7 +143,7 @@ namespace GuardianService.Managers
                     {
                         foreach (Process pr in processlist)
                         {
-                            if (pr.Id == nodeProcess.Id)
+                            if (nodeProcess != null && pr.Id == nodeProcess.Id)
                             {
                                 _log.Debug("Node is running");
                                 running = true;
@@ -160,9 +160,9 @@ namespace GuardianService.Managers
                         StopNode();
                         StartNode();
                     }
-                }catch(Exception)
+                }catch(Exception ex)
                 {
-
+                    _log.Error("Failed to check node", ex);
                 }
                 // Rescheduled whether or not the check threw, so a failed check is retried one
                 // interval later.
@@ -234,12 +234,12 @@ namespace GuardianService.Managers
                 nodeProcess.StartInfo.RedirectStandardInput = false;
                 if (_log.IsDebugEnabled)
                 {
-                    nodeProcess.StartInfo.RedirectStandardOutput = false;
+                    nodeProcess.StartInfo.RedirectStandardOutput = true;
                     nodeProcess.OutputDataReceived += NodeProcess_OutputDataReceived;
                 }
                 if (_log.IsErrorEnabled)
                 {
-                    nodeProcess.StartInfo.RedirectStandardError = false;
+                    nodeProcess.StartInfo.RedirectStandardError = true;
                     nodeProcess.ErrorDataReceived += NodeProcess_ErrorDataReceived;
                 }
                 // EnvironmentVariables starts as a copy of this service's own environment, so a
@@ -250,8 +250,25 @@ namespace GuardianService.Managers
                     nodeProcess.StartInfo.EnvironmentVariables.Add(SKIP_OS_CHECK, "1");
                 }
                 nodeProcess.Start();
+                if (nodeProcess.StartInfo.RedirectStandardOutput)
+                {
+                    nodeProcess.BeginOutputReadLine();
+                }
+                if (nodeProcess.StartInfo.RedirectStandardError)
+                {
+                    nodeProcess.BeginErrorReadLine();
+                }
                 nodeProcess.Refresh();
-            }catch(Exception){ }
+            }catch(Exception ex)
+            {
+                _log.Error("Failed to start node server", ex);
+                _nodeAddress = null;
+                if (nodeProcess != null)
+                {
+                    nodeProcess.Dispose();
+                    nodeProcess = null;
+                }
+            }
         }
 
         private void NodeProcess_ErrorDataReceived(object sender, DataReceivedEventArgs e)
@@ -279,6 +296,7 @@ namespace GuardianService.Managers
                 }
                 nodeProcess.OutputDataReceived -= NodeProcess_OutputDataReceived;
                 nodeProcess.ErrorDataReceived -= NodeProcess_ErrorDataReceived;
+                nodeProcess.Dispose();
                 nodeProcess = null;
             }
         }
