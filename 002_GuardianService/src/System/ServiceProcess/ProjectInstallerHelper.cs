@@ -29,7 +29,7 @@ namespace System.ServiceProcess
             {
                 // Constructing a ServiceController does not check that the service exists; reading
                 // Status does, and throws for a missing one.
-                ServiceController m_monitorService = new ServiceController(m_serviceName);
+                using (ServiceController m_monitorService = new ServiceController(m_serviceName))
                 if (m_monitorService != null)
                 {
                     ServiceControllerStatus monitorStatus = m_monitorService.Status;
