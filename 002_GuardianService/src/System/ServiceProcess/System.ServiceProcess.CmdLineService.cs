@@ -115,8 +115,12 @@ namespace System.ServiceProcess
                 }
                 catch (Exception er)
                 {
-                    // Cleared so the next StartHosting builds a fresh host; the error is then
-                    // logged and passed on to the caller.
+                    // Aborted and cleared so the next StartHosting builds a fresh host; the error
+                    // is then logged and passed on to the caller.
+                    if (this.m_myServiceHost != null)
+                    {
+                        this.m_myServiceHost.Abort();
+                    }
                     this.m_myServiceHost = null;
                     if (er.InnerException != null)
                     {
@@ -320,7 +324,7 @@ namespace System.ServiceProcess
                         case "CmdLineService.logLevelRequired":
                             {
                                 strVal = (string)ConfigurationManager.AppSettings[key];
-                                if (!string.IsNullOrEmpty(strVal) && !int.TryParse(strVal, out this.logLevelRequired))
+                                if (!string.IsNullOrEmpty(strVal) && (!int.TryParse(strVal, out this.logLevelRequired) || this.logLevelRequired < (int)TraceLevel.Off || this.logLevelRequired > (int)TraceLevel.Verbose))
                                 {
                                     this.logLevelRequired = 1;
                                 }
