@@ -61,14 +61,20 @@ namespace AldeVel.Models.Base
         }
 
         /// <summary>
-        /// Creates MetaData on the first write. That creation happens outside the lock, so two
-        /// first writers can each create their own instance.
+        /// Creates MetaData on the first write. That creation is guarded, so concurrent first
+        /// writers share one instance.
         /// </summary>
         public void SetMetaData(string name, string value)
         {
             if (MetaData ==null)
             {
-                MetaData = new SmartMetaData();
+                lock (this)
+                {
+                    if (MetaData == null)
+                    {
+                        MetaData = new SmartMetaData();
+                    }
+                }
             }
             lock (MetaData)
             {
