@@ -43,6 +43,8 @@ namespace AldeVel.Models.Settings
             set
             {
                 _data = value;
+                _settings = null;
+                _dirty = false;
             }
         }
 
@@ -275,13 +277,19 @@ namespace AldeVel.Models.Settings
         /// </summary>
         public void SetValueIfNotDefault(string name, string newValue, string defaultValue)
         {
-            if (Settings.ContainsKey(name))
+            string settingsName = name;
+            if (!string.IsNullOrEmpty(CategoryName))
             {
-                Settings.Remove(name);
+                settingsName = CategoryName + "#" + name;
+            }
+
+            if (Settings.ContainsKey(settingsName))
+            {
+                Settings.Remove(settingsName);
             }
             if (newValue != defaultValue)
             {
-                Settings.Add(name, new SmartSettings(name, newValue, CategoryName, "string", false, false));
+                Settings.Add(settingsName, new SmartSettings(name, newValue, CategoryName, "string", false, false));
             }
             _dirty = true;
         }
@@ -364,12 +372,13 @@ namespace AldeVel.Models.Settings
         }
 
         /// <summary>
-        /// Setting Data to null makes the next read serialize the now empty dictionary.
+        /// Data is set to null first, because that drops the dictionary; the next read then serializes
+        /// the new empty one.
         /// </summary>
         public void Clear()
         {
-            Settings.Clear();
             Data = null;
+            Settings.Clear();
         }
 
         /// <summary>
