@@ -44,6 +44,8 @@ namespace AldeVel.Models.Settings
             set
             {
                 _data = value;
+                _metaData = null;
+                _dirty = false;
             }
         }
 
@@ -67,8 +69,8 @@ namespace AldeVel.Models.Settings
         {
             get
             {
-                // The dictionary is parsed from the text lazily, on first access only; setting
-                // Data afterwards does not reparse it.
+                // The dictionary is parsed from the text lazily, on first access; setting
+                // Data discards it so the next access parses the new text.
                 if (_metaData == null)
                 {
                     // The literal "null" is what an unloaded dictionary serializes to, so it is
