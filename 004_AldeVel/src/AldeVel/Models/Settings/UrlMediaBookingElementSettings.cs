@@ -55,36 +55,36 @@ namespace AldeVel.Models.Settings
         public string LoginPage
         {
             get { return Settings.GetValue("LoginPage", "", "", typeName: "string"); }  
-            // Setters call value.ToString(), so assigning null throws.
-            set { Settings.SetValue("LoginPage", value.ToString()); }
+            // The string setters store an empty string when given null.
+            set { Settings.SetValue("LoginPage", value ?? ""); }
         }
         [IgnoreDataMember]
         [JsonIgnore]
         public string CustomInputCssSelector
         {
             get { return Settings.GetValue("CustomInputCssSelector", "", "", typeName: "string"); }
-            set { Settings.SetValue("CustomInputCssSelector", value.ToString()); }
+            set { Settings.SetValue("CustomInputCssSelector", value ?? ""); }
         }
         [IgnoreDataMember]
         [JsonIgnore]
         public string CustomInputCssValue
         {
             get { return Settings.GetValue("CustomInputCssValue", "", "", typeName: "string"); }
-            set { Settings.SetValue("CustomInputCssValue", value.ToString()); }
+            set { Settings.SetValue("CustomInputCssValue", value ?? ""); }
         }
         [IgnoreDataMember]
         [JsonIgnore]
         public string Username
         {
             get { return Settings.GetValue("Username", "", "", typeName: "string"); }
-            set { Settings.SetValue("Username", value.ToString()); }
+            set { Settings.SetValue("Username", value ?? ""); }
         }
         [IgnoreDataMember]
         [JsonIgnore]
         public string Password
         {
             get { return Settings.GetValue("Password", "", "", typeName: "password"); }
-            set { Settings.SetValue("Password", value.ToString()); }
+            set { Settings.SetValue("Password", value ?? ""); }
         }
         [IgnoreDataMember]
         [JsonIgnore]
@@ -106,7 +106,7 @@ namespace AldeVel.Models.Settings
                 }
                 return element;
                 }
-            set { Settings.SetValue("UsernameElementCssSelector", value.ToString()); }
+            set { Settings.SetValue("UsernameElementCssSelector", value ?? ""); }
         }
         [IgnoreDataMember]
         [JsonIgnore]
@@ -126,14 +126,14 @@ namespace AldeVel.Models.Settings
                 }
                 return element;
             }
-            set { Settings.SetValue("PasswordElementCssSelector", value.ToString()); }
+            set { Settings.SetValue("PasswordElementCssSelector", value ?? ""); }
         }
         [IgnoreDataMember]
         [JsonIgnore]
         public string ButtonElementCssSelector
         {
             get { return Settings.GetValue("ButtonElementCssSelector", "", "", typeName: "string"); }
-            set { Settings.SetValue("ButtonElementCssSelector", value.ToString()); }
+            set { Settings.SetValue("ButtonElementCssSelector", value ?? ""); }
         }
         [IgnoreDataMember]
         [JsonIgnore]
@@ -225,7 +225,7 @@ namespace AldeVel.Models.Settings
         public string SnapshotProgram
         {
             get { return Settings.GetValue("SnapshotProgram", "", "", typeName: "snapshotProgram"); }
-            set { Settings.SetValue("SnapshotProgram", value.ToString()); }
+            set { Settings.SetValue("SnapshotProgram", value ?? ""); }
         }
 
         [IgnoreDataMember]
@@ -233,7 +233,7 @@ namespace AldeVel.Models.Settings
         public string ClipRectX
         {
             get { return Settings.GetValue("ClipRectX", "", "",typeName: "int"); }
-            set { Settings.SetValue("ClipRectX", value.ToString()); }
+            set { Settings.SetValue("ClipRectX", value ?? ""); }
         }
 
         [IgnoreDataMember]
@@ -241,7 +241,7 @@ namespace AldeVel.Models.Settings
         public string ClipRectY
         {
             get { return Settings.GetValue("ClipRectY", "", "", typeName: "int"); }
-            set { Settings.SetValue("ClipRectY", value.ToString()); }
+            set { Settings.SetValue("ClipRectY", value ?? ""); }
         }
 
         [IgnoreDataMember]
@@ -249,7 +249,7 @@ namespace AldeVel.Models.Settings
         public string ClipRectWidth
         {
             get { return Settings.GetValue("ClipRectWidth", "", "", typeName: "int"); }
-            set { Settings.SetValue("ClipRectWidth", value.ToString()); }
+            set { Settings.SetValue("ClipRectWidth", value ?? ""); }
         }
 
         [IgnoreDataMember]
@@ -257,7 +257,7 @@ namespace AldeVel.Models.Settings
         public string ClipRectHeight
         {
             get { return Settings.GetValue("ClipRectHeight", "", "", typeName: "int"); }
-            set { Settings.SetValue("ClipRectHeight", value.ToString()); }
+            set { Settings.SetValue("ClipRectHeight", value ?? ""); }
         }
 
         [IgnoreDataMember]
@@ -266,7 +266,7 @@ namespace AldeVel.Models.Settings
         {
             // The default "[]" is returned as raw text, not parsed.
             get { return Settings.GetValue("RequestHeaders", "", "[]", typeName: "requestHeaders"); }
-            set { Settings.SetValue("RequestHeaders", value.ToString()); }
+            set { Settings.SetValue("RequestHeaders", value ?? ""); }
         }
     }
 }
