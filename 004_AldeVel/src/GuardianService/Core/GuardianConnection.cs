@@ -91,6 +91,9 @@ namespace GuardianService.Core
                             }
                             else
                             {
+                                ((IClientChannel)_playerGuardianServicesInstance).Abort();
+                                serviceProxy.Faulted -= serviceProxy_Faulted;
+                                serviceProxy.Abort();
                                 _playerGuardianServicesInstance = null;
                             }
                         }
