@@ -109,8 +109,7 @@ namespace Valvavel.Contracts.Server.Definitions
         {
             String hashString = "";
             
-            // Any exception in this block, such as a null UrlReplace or a missing {UserDataN} key,
-            // is swallowed, and the key then keeps only the suffix built before it.
+            // A null UrlReplace or a missing {UserDataN} key counts as an empty value.
             try
             {
                 if (includeUserData)
@@ -120,8 +119,9 @@ namespace Valvavel.Contracts.Server.Definitions
                     // character digest is still appended.
                     for (int i = 0; i < 3; i++)
                     {
-                        String part = this.UrlReplace["{UserData" + (i + 1) + "}"];
-                        if (part != "unknown" && !String.IsNullOrEmpty(part)) //if user data is set, but empty, no need to include
+                        String part;
+                        if (this.UrlReplace != null && this.UrlReplace.TryGetValue("{UserData" + (i + 1) + "}", out part)
+                            && part != "unknown" && !String.IsNullOrEmpty(part)) //if user data is set, but empty, no need to include
                             hashString += "_" + part;
                     }
                     hashString = GetHashString(hashString);
@@ -148,8 +148,6 @@ namespace Valvavel.Contracts.Server.Definitions
                 result = ((int)Math.Round(Width * Scale)).ToString() + "x" + ((int)Math.Round(Height * Scale)).ToString();
             }
             
-            if (Rotation > 0)
-                result += "r" + Rotation;
             if (Rotation > 0)
                 result += "r" + Rotation;
             // int.MaxValue and non-positive values mean no limit and add no s part.
