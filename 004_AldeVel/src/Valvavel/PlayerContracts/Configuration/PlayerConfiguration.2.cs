@@ -297,7 +297,8 @@ namespace Valvavel.PlayerContracts.Configuration
         {
             // A fresh GUID file name keeps concurrent tests from overwriting each other's
             // download.
-            string winPlayerConfig = GetServerPlayerPackageXml(server, useHttps, Path.Combine(Instance.PlayerSettings.TempStorage, Guid.NewGuid().ToString() + ".xml"));
+            string tempConfigFile = Path.Combine(Instance.PlayerSettings.TempStorage, Guid.NewGuid().ToString() + ".xml");
+            string winPlayerConfig = GetServerPlayerPackageXml(server, useHttps, tempConfigFile);
             try
             {
                 if (winPlayerConfig == null)
@@ -313,6 +314,20 @@ namespace Valvavel.PlayerContracts.Configuration
             {
                 log.Warn("Failed to test connection to server " + server + " with error " + e);
                 return false;
+            }
+            finally
+            {
+                try
+                {
+                    if (File.Exists(tempConfigFile))
+                    {
+                        File.Delete(tempConfigFile);
+                    }
+                }
+                catch (Exception e)
+                {
+                    log.Warn("Failed to delete temporary file " + tempConfigFile + " with error " + e);
+                }
             }
         }
 
