@@ -170,6 +170,7 @@ namespace Valvavel.Tests
             Assert.True(long.Parse(report.Single(v => v.Name == "TotalDiskSpace").Value) > 0);
             Assert.False(string.IsNullOrEmpty(report.Single(v => v.Name == "LocalIpAddress").Value));
             Assert.Contains(report, v => v.Name == "SystemCulture");
+            Assert.Single(PlayerConfiguration.Instance.SystemReport, v => v.Name == "SystemCulture");
         }
     }
 }

@@ -420,8 +420,8 @@ namespace Valvavel.PlayerContracts.Configuration
         /// <summary>
         /// The static hardware values are gathered once and cached in a shared static list. Later
         /// calls refresh only FreeMemory, the disk figures and GuardianIsRunning. Every call
-        /// appends InstalledNetVersion and SystemCulture again, so the list grows by two duplicate
-        /// entries per call. There is no locking, so concurrent first calls can build the list
+        /// replaces the InstalledNetVersion and SystemCulture entries with fresh ones.
+        /// There is no locking, so concurrent first calls can build the list
         /// twice.
         /// </summary>
         public static List<SystemValue> GetReport()
@@ -598,7 +598,7 @@ namespace Valvavel.PlayerContracts.Configuration
             long totalDiskSpace = SystemValue.GetTotalDiskSpace(Path.GetPathRoot(PlayerConfiguration.Instance.PlayerSettings.PlayerStorage)); //total disk size on computer
 
             //check if disk space available on computer is less than our computed max space
-            if (diskSpace < MaxDisk)
+            if (diskSpace + folderSize < MaxDisk)
             {
                 //if so, set max disk space to be equal to the total space available on computer
                 MaxDisk = diskSpace;
@@ -641,6 +641,7 @@ namespace Valvavel.PlayerContracts.Configuration
                 values.Add(new SystemValue { Name = "GuardianIsRunning", Value = GuardianIsRunning.ToString() });
             }
 
+            values.RemoveAll(a => a.Name == "InstalledNetVersion" || a.Name == "SystemCulture");
             values.Add(new SystemValue { Name = "InstalledNetVersion", Value = GetInstalledNetVersions() });
 
             CultureInfo culture = CultureInfo.CurrentCulture;
