@@ -114,6 +114,19 @@ namespace Valvavel.Tests
             Assert.Equal(30, JsonConvert.DeserializeObject<PlayerSettings>(File.ReadAllText(Path.Combine(folder, PlayerConfiguration.Application_Conffile))).Settings.volume);
         }
 
+        [Fact]
+        public void ServerSettingsWithoutALogLevelKeepTheLogLevel()
+        {
+            PlayerConfiguration pc = PlayerConfiguration.Instance;
+            pc.Init(new string[0]);
+            string logLevel = pc.PlayerSettings.FileLogLevel;
+            JObject server = JObject.FromObject(pc.PlayerSettings.Settings);
+
+            pc.InternalUpdateSettings(server.ToString());
+
+            Assert.Equal(logLevel, pc.PlayerSettings.FileLogLevel);
+        }
+
         private string PlayerJson(string identifier, int posX, int width, int height)
         {
             BaseSettings render = new BaseSettings();

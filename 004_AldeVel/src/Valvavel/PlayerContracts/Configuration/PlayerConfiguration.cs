@@ -239,7 +239,7 @@ namespace Valvavel.PlayerContracts.Configuration
                     try
                     {
                         //Watchguard log level
-                        if (settings.FileLogLevel != (string)obj.logLevel)
+                        if (obj.logLevel != null && settings.FileLogLevel != (string)obj.logLevel)
                         {
                             log.Info($"Log level changed from {settings.FileLogLevel} to " + obj.logLevel);
                             settings.FileLogLevel = (string)obj.logLevel;
