@@ -55,6 +55,9 @@ namespace Valvavel.Utils
         [DllImport("wininet", EntryPoint = "DeleteUrlCacheEntryA", CharSet = CharSet.Auto, SetLastError = true, CallingConvention = CallingConvention.StdCall)]
         public static extern bool DeleteUrlCacheEntry(IntPtr lpszUrlName);
 
+        [DllImport("wininet", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+        private static extern bool FindCloseUrlCache(IntPtr hEnumHandle);
+
         #endregion
 
 
@@ -101,13 +104,13 @@ namespace Valvavel.Utils
         /// </summary>
         private void InternalClearCache()
         {
+            IntPtr cacheEntryInfoBuffer = IntPtr.Zero;
+            IntPtr enumHandle = IntPtr.Zero;
             try
             {
                 long cacheGroupId = 0;
                 int cacheEntryInfoBufferSizeInitial = 0;
                 int cacheEntryInfoBufferSize = 0;
-                IntPtr cacheEntryInfoBuffer = IntPtr.Zero;
-                IntPtr enumHandle = IntPtr.Zero;
                 bool success = false;
 
                 //Delete the groups first.
@@ -121,7 +124,7 @@ namespace Valvavel.Utils
                 {
                     return;
                 }
-                while (true)
+                while (enumHandle != IntPtr.Zero)
                 {
                     // Delete a particular Cache Group.
                     success = DeleteUrlCacheGroup(cacheGroupId, 2, // CACHEGROUP_FLAG_FLUSHURL_ONDELETE                            
@@ -140,6 +143,11 @@ namespace Valvavel.Utils
                 }
 
                 //Start to delete URLs                
+                if (enumHandle != IntPtr.Zero)
+                {
+                    FindCloseUrlCache(enumHandle);
+                    enumHandle = IntPtr.Zero;
+                }
                 enumHandle = FindFirstUrlCacheEntry(null, IntPtr.Zero, ref cacheEntryInfoBufferSizeInitial);
                 if (enumHandle == IntPtr.Zero && Marshal.GetLastWin32Error() == 259) // ERROR_NO_MORE_ITEMS
                 {
@@ -148,6 +156,11 @@ namespace Valvavel.Utils
 
                 cacheEntryInfoBufferSize = cacheEntryInfoBufferSizeInitial;
                 cacheEntryInfoBuffer = Marshal.AllocHGlobal(cacheEntryInfoBufferSize);
+                if (enumHandle != IntPtr.Zero)
+                {
+                    FindCloseUrlCache(enumHandle);
+                    enumHandle = IntPtr.Zero;
+                }
                 enumHandle = FindFirstUrlCacheEntry(null, cacheEntryInfoBuffer, ref cacheEntryInfoBufferSizeInitial);
 
                 while (true)
@@ -179,10 +192,22 @@ namespace Valvavel.Utils
                     Thread.Sleep(1);
                 }
                 Marshal.FreeHGlobal(cacheEntryInfoBuffer);
+                cacheEntryInfoBuffer = IntPtr.Zero;
             }
             catch (Exception ex)
             {
                 log.Debug("Failed to delete the web cache with exception: " + ex);
+            }
+            finally
+            {
+                if (enumHandle != IntPtr.Zero)
+                {
+                    FindCloseUrlCache(enumHandle);
+                }
+                if (cacheEntryInfoBuffer != IntPtr.Zero)
+                {
+                    Marshal.FreeHGlobal(cacheEntryInfoBuffer);
+                }
             }
         }
 
