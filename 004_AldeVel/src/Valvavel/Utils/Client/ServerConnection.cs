@@ -226,7 +226,7 @@ namespace Valvavel.Utils.Client
                     // Handlers and subscriptions are replayed only after a successful connect. The
                     // hub proxy may be a new instance created by SetupHubConnection after a
                     // heartbeat reset, and a new proxy starts with no handlers registered.
-                    foreach (var e in _onPlayerEvents)
+                    foreach (var e in _onPlayerEvents.ToList())
                     {
                         // Goes through the Internal method so the handler is not added to the list
                         // a second time. Calling OnPlayerEvent here would change the list while
@@ -234,17 +234,17 @@ namespace Valvavel.Utils.Client
                         InternalOnPlayerEvent(e);
                     }
 
-                    foreach (var e in _onDataSourceEvents)
+                    foreach (var e in _onDataSourceEvents.ToList())
                     {
                         InternalOnDataSourceEvent(e);
                     }
 
-                    foreach (var e in _onServiceEvents)
+                    foreach (var e in _onServiceEvents.ToList())
                     {
                         InternalOnServiceEvent(e);
                     }
 
-                    foreach (var a in _onResourceChanged)
+                    foreach (var a in _onResourceChanged.ToList())
                     {
                         InternalOnResourceChanged(a);
                     }
@@ -252,12 +252,12 @@ namespace Valvavel.Utils.Client
                     // Reconnects every player identifier recorded by ConnectPlayer and not yet
                     // removed by DisconnectPlayer. A duplicate identifier in the list is connected
                     // twice.
-                    foreach (var cp in _connectedPlayers)
+                    foreach (var cp in _connectedPlayers.ToList())
                     {
                         InternalConnectPlayer(cp);
                     }
 
-                    foreach (var cp in _connectedDataSources)
+                    foreach (var cp in _connectedDataSources.ToList())
                     {
                         InternalConnectDataSource(cp);
                     }
@@ -329,12 +329,12 @@ namespace Valvavel.Utils.Client
             {
                 var expand = _fullExpands[typeof(T)];
                 // Id 0 together with an identifier query selects the record by identifier rather
-                // than by key. The identifier is concatenated into the query without escaping.
-                return _odataClient.GetResource<T>(0, "?identifier=" + identifier + "&" + expand);
+                // than by key. The identifier is escaped into the query.
+                return _odataClient.GetResource<T>(0, "?identifier=" + Uri.EscapeDataString(identifier) + "&" + expand);
             }
             else
             {
-                return _odataClient.GetResource<T>(0, "?identifier=" + identifier);
+                return _odataClient.GetResource<T>(0, "?identifier=" + Uri.EscapeDataString(identifier));
             }
         }
 
@@ -343,11 +343,11 @@ namespace Valvavel.Utils.Client
             if (fullExpand)
             {
                 var expand = _fullExpands[typeof(T)];
-                return _odataClient.GetPublicResource<T>(0, "?identifier=" + identifier + "&" + expand);
+                return _odataClient.GetPublicResource<T>(0, "?identifier=" + Uri.EscapeDataString(identifier) + "&" + expand);
             }
             else
             {
-                return _odataClient.GetPublicResource<T>(0, "?identifier=" + identifier);
+                return _odataClient.GetPublicResource<T>(0, "?identifier=" + Uri.EscapeDataString(identifier));
             }
         }
 
@@ -603,6 +603,8 @@ namespace Valvavel.Utils.Client
                                     _hubConnection.Dispose();
                                     _hubConnection = null;
                                 }
+
+                                if (!_running) break;
 
                                 // Builds a new hub connection and proxy. Event handlers registered
                                 // on the old proxy are not carried over until
