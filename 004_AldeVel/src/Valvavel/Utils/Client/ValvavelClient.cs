@@ -400,10 +400,9 @@ namespace Valvavel.Utils.Client
 
         public List<PlaylistSegment> GetSegmentedPlaylist(string identifier, DateTimeOffset start, DateTimeOffset end, string extra = null)
         {
-            // Times are formatted with a literal Z, but the offset is not converted to UTC. A
-            // non-zero-offset DateTimeOffset sends its local clock time labelled as UTC. A null
+            // Times are converted to UTC and formatted with a literal Z. A null
             // extra gives extra=''.
-            return FunctionList<PlaylistSegment>("bookings/Service.GetSegmentedPlaylist(identifier='" + identifier + "',start='" + start.ToString("yyyy-MM-ddTHH:mm:ssZ") + "',end='" + end.ToString("yyyy-MM-ddTHH:mm:ssZ") + "',extra='" + extra + "')?$expand=PlaylistLayers($expand=MediaBookings($expand=MediaBookingElements($expand=Media,Settings)))");
+            return FunctionList<PlaylistSegment>("bookings/Service.GetSegmentedPlaylist(identifier='" + identifier + "',start='" + start.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ") + "',end='" + end.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ") + "',extra='" + extra + "')?$expand=PlaylistLayers($expand=MediaBookings($expand=MediaBookingElements($expand=Media,Settings)))");
         }
 
         /// <summary>
@@ -414,7 +413,7 @@ namespace Valvavel.Utils.Client
         {
             var resourceName = PluralizeName<T>(true);
 
-            string url = resourceName + "(" + resourceId.ToString()+ ")/Service.AddPrivateLabel?label=" + label;
+            string url = resourceName + "(" + resourceId.ToString()+ ")/Service.AddPrivateLabel?label=" + Uri.EscapeDataString(label);
 
             _httpClient.PostAsync(url, new StringContent("", Encoding.UTF8, "application/json"))
            .ContinueWith((task) =>
@@ -460,7 +459,7 @@ namespace Valvavel.Utils.Client
                 log.Warn("GetLayerBookingSegments with more than one layer id is not yet supported");
             }
 
-            return FunctionList<BookingOccurrence>("bookings/Service.GetLayerBookingSegments(layerIds='" + layerIds[0].ToString() + "',start='" + start.ToString("yyyy-MM-ddTHH:mm:ssZ") + "',end='" + end.ToString("yyyy-MM-ddTHH:mm:ssZ") + "')");
+            return FunctionList<BookingOccurrence>("bookings/Service.GetLayerBookingSegments(layerIds='" + layerIds[0].ToString() + "',start='" + start.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ") + "',end='" + end.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ") + "')");
         }
 
         /// <summary>
@@ -477,7 +476,7 @@ namespace Valvavel.Utils.Client
                 log.Warn("GetTagFilterBookingSegments with more than one layer id is not yet supported");
             }
 
-            return FunctionList<BookingOccurrence>("bookings/Service.GetTagFilterBookingSegments(tagFilterIds='" + tagFilterIds[0].ToString() + "',start='" + start.ToString("yyyy-MM-ddTHH:mm:ssZ") + "',end='" + end.ToString("yyyy-MM-ddTHH:mm:ssZ") + "')");
+            return FunctionList<BookingOccurrence>("bookings/Service.GetTagFilterBookingSegments(tagFilterIds='" + tagFilterIds[0].ToString() + "',start='" + start.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ") + "',end='" + end.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ") + "')");
         }
 
         public bool IsAdmin()
@@ -678,9 +677,10 @@ namespace Valvavel.Utils.Client
                             throw task.Exception;
                         }
 
+                        task.Result.EnsureSuccessStatusCode();
                         var content = JsonConvert.DeserializeObject<SingleResult<string>>(task.Result.Content.ReadAsStringAsync().Result);
                         // The new identity's token comes back wrapped as a single value, and the
-                        // response status is not checked before deserializing.
+                        // response status is checked before deserializing.
                         return content.value as string; 
                     }).Result;
         }
@@ -846,8 +846,7 @@ namespace Valvavel.Utils.Client
         }
 
         /// <summary>
-        /// No authentication check, no rate limiting and no status check here, so a failure passes
-        /// silently.
+        /// No authentication check and no rate limiting here. A failed status throws.
         /// </summary>
         public void WriteWidgetFile(Media media, string fileName, string fileContent)
         {
@@ -855,6 +854,7 @@ namespace Valvavel.Utils.Client
             string jsonString = JsonConvert.SerializeObject(request);
 
             var respons = _httpClient.PostAsync("media(" + media.Id.ToString() + ")/Service.WriteWidgetFile", new StringContent(jsonString, Encoding.UTF8, "application/json")).Result;
+            respons.EnsureSuccessStatusCode();
         }
 
         public void DeleteWidgetFile(Media media, string fileName)
@@ -1070,7 +1070,7 @@ namespace Valvavel.Utils.Client
 
         internal string ActivateTriggerWithKey(string triggerName, string key, bool state)
         {
-            var url = "triggers(" + 0.ToString() + ")/Service.ActivateTriggerWithKey?triggerName=" + triggerName + "&key=" + key + "&state=" + state.ToString();
+            var url = "triggers(" + 0.ToString() + ")/Service.ActivateTriggerWithKey?triggerName=" + Uri.EscapeDataString(triggerName) + "&key=" + Uri.EscapeDataString(key) + "&state=" + state.ToString();
 
             return _httpClient.PostAsync(url, new StringContent("", Encoding.UTF8, "application/json"))
                     .ContinueWith((task) =>
