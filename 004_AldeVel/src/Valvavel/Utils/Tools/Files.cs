@@ -48,7 +48,7 @@ namespace Valvavel.Utils.Tools
                     SecurityIdentifier sid = new SecurityIdentifier(WellKnownSidType.BuiltinUsersSid, null);
 
                     FileSystemAccessRule everyone = new FileSystemAccessRule(sid,
-                          FileSystemRights.Modify, InheritanceFlags.ContainerInherit, PropagationFlags.InheritOnly, AccessControlType.Allow);
+                          FileSystemRights.Modify, InheritanceFlags.ContainerInherit, PropagationFlags.None, AccessControlType.Allow);
 
                     DirectoryInfo infos = new DirectoryInfo(folderName);
                     DirectorySecurity sec = infos.GetAccessControl(AccessControlSections.Access);
@@ -82,12 +82,12 @@ namespace Valvavel.Utils.Tools
 
         public static bool IsSubfolder(string parentPath, string childPath)
         {
-            var parentUri = new Uri(parentPath);
+            var parentUri = new Uri(parentPath.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar);
             var child = new DirectoryInfo(childPath);
 
             for (var dir = child; dir != null; dir = dir.Parent)
             {
-                if (new Uri(dir.FullName) == parentUri)
+                if (new Uri(dir.FullName.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar) == parentUri)
                 {
                     return true;
                 }
