@@ -19,10 +19,11 @@ namespace Valvavel.Utils.Tools
         /// <returns>IP address</returns>
         public static IPAddress Resolve(string host)
         {
-            IPHostEntry hostEntry = Dns.GetHostEntry(host);
             IPAddress ipAddress = IPAddress.None;
             if (!IPAddress.TryParse(host, out ipAddress))
             {
+                IPHostEntry hostEntry = Dns.GetHostEntry(host);
+                ipAddress = IPAddress.None;
                 foreach (IPAddress address in hostEntry.AddressList)
                 {
 
