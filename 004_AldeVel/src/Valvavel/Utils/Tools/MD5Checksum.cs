@@ -10,9 +10,9 @@ namespace Valvavel.Utils.Tools
         public static string GetMD5HashFromFile(string fileName)
         {
             byte[] hash = null;
-            using (FileStream file = new FileStream(fileName, FileMode.Open))
+            using (FileStream file = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            using (MD5 md5 = new MD5CryptoServiceProvider())
             {
-                MD5 md5 = new MD5CryptoServiceProvider();
                 hash = md5.ComputeHash(file);
                 file.Close();
             }
