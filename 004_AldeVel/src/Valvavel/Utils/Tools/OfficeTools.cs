@@ -103,8 +103,9 @@ namespace Valvavel.Utils.Tools
                 // No key exists, just ignore and check HKEY_LOCAL_MACHINE
             }
 
-            // LocalMachine is only searched when CurrentUser gave no path. If the CurrentUser key
-            // was opened, rkey now points at the root instead, so that key is never closed.
+            // LocalMachine is only searched when CurrentUser gave no path. Any CurrentUser key
+            // that was opened is closed first, and rkey then points at the root.
+            rkey?.Close();
             rkey = Registry.LocalMachine;
             if (string.IsNullOrEmpty(officePath))
             {
@@ -183,6 +184,7 @@ namespace Valvavel.Utils.Tools
             if (changed)
             {
                 log.Info("Found installed default printer");
+                key.Close();
                 regPath = @".DEFAULT\Software\Microsoft\Windows NT\CurrentVersion\Devices";
                 key = rkey.CreateSubKey(regPath);
                 bool devicesChanges = false;
@@ -192,6 +194,7 @@ namespace Valvavel.Utils.Tools
                     devicesChanges = true;
                 }
 
+                key.Close();
                 regPath = @".DEFAULT\Software\Microsoft\Windows NT\CurrentVersion\PrinterPorts";
                 key = rkey.CreateSubKey(regPath);
                 // PrinterPorts gets the entry when it is empty, or when Devices was just seeded
@@ -210,6 +213,7 @@ namespace Valvavel.Utils.Tools
                 // Logged when both values already existed, meaning nothing was changed.
                 log.Warn("Could not find any default printer");
             }
+            key.Close();
         }
 
         /// <summary>
