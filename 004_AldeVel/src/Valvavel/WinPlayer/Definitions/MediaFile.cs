@@ -157,8 +157,9 @@ namespace Valvavel.WinPlayer.Definitions
         {
             try
             {
-                // Uses the cached Exists, so a missing file counts as deleted and returns true;
-                // false means Delete threw.
+                // Refreshes the cached state first; a missing file counts as deleted and returns
+                // true; false means Delete threw.
+                _file.Refresh();
                 if(_file.Exists)
                 {
                     _file.Delete();
