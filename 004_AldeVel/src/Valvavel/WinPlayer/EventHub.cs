@@ -43,7 +43,10 @@ namespace Valvavel.WinPlayer
             {
                 // Handlers run on a thread-pool thread, not on the caller's thread, so a handler
                 // that touches WPF elements has to marshal to their dispatcher.
-                Changed.BeginInvoke(sender, e, new AsyncCallback(EndCallback), null);
+                foreach (EventHandler<CHANGE_EVENTS> handler in Changed.GetInvocationList())
+                {
+                    handler.BeginInvoke(sender, e, new AsyncCallback(EndCallback), null);
+                }
             }
         }
 
