@@ -11,7 +11,7 @@ using System.Text;
 
 namespace System.Management.Automation
 {
-    public sealed class PowerShell
+    public sealed class PowerShell : IDisposable
     {
         private readonly StringBuilder _script = new StringBuilder();
 
@@ -63,6 +63,11 @@ namespace System.Management.Automation
                 process.WaitForExit();
             }
             return results;
+        }
+
+        // Each Invoke's process is released when it ends, so there is nothing left to dispose.
+        public void Dispose()
+        {
         }
     }
 

@@ -102,7 +102,8 @@ namespace Valvavel.WinPlayer.Utils
             try
             {
                 FileInfo file = state as FileInfo;
-                PowerShell PowerShellInstance = System.Management.Automation.PowerShell.Create();
+                using (PowerShell PowerShellInstance = System.Management.Automation.PowerShell.Create())
+                {
                 
                 // The file's text is added as script content, so it runs inside this process, and
                 // Invoke blocks the worker thread with no time limit.
@@ -116,6 +117,7 @@ namespace Valvavel.WinPlayer.Utils
                 foreach (PSObject result in PowerShellInstance.Invoke())
                 {
                     _log.Info("SCRIPT: " + result);
+                }
                 }
 
             }
