@@ -17,10 +17,12 @@ namespace renravik.Wmi
             List<string> propertyValues = new List<string>();
             SelectQuery query = new SelectQuery(SelectQuery);
             
-            ManagementObjectSearcher searcher = new ManagementObjectSearcher(connectionScope, query);
+            using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(connectionScope, query))
             try
             {
-                foreach (ManagementObject mobj in searcher.Get())
+                using (ManagementObjectCollection results = searcher.Get())
+                foreach (ManagementObject mobj in results)
+                using (mobj)
                 {
                     // The name list is read from settings.xml again for every object.
                     List<string> contents = XMLConfig.GetSettings(className);
