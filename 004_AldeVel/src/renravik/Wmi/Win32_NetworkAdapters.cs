@@ -36,7 +36,7 @@ namespace renravik.Wmi
                     JObject iFace = new JObject();
                     iFace.Add("Name", mobj["Name"].ToString());
                     iFace.Add("NetConnectionStatus", GetConnectionStatus(mobj["NetConnectionStatus"]));
-                    iFace.Add("MACAddress", mobj["MACAddress"].ToString());
+                    iFace.Add("MACAddress", mobj["MACAddress"]?.ToString());
                     _IfaceCollections.Add(iFace);
                 }
             }
