@@ -157,6 +157,7 @@ namespace Valvavel.WinPlayer.Handlers
 					CefRuntime.Initialize(cefArgs, settings, app, IntPtr.Zero);
 				} catch (CefRuntimeException e) {
 					log.Error("Failed to initialize CefRuntime", e);
+					return false;
 				}
 
 				if (IsSubProcess) {
