@@ -242,8 +242,9 @@ namespace Valvavel.WinPlayer.Handlers
 				if (GuardianService.Core.GuardianConnection.PlayerGuardianServicesInstance != null) {
 					GuardianService.Core.GuardianConnection.PlayerGuardianServicesInstance.UpgradePlayer(PlayerConfiguration.Instance.PlayerSettings.Settings.Identifier, upgradeFile);
 				}
-			} catch {
-				//ignore
+			} catch (Exception ex) {
+				log.Warn("Failed to upgrade player with error", ex);
+				return false;
 			} finally {
 				log.Info("resume Guardian check");
 				pauseGuardianCheck = false;
