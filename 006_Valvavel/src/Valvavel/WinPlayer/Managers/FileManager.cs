@@ -334,6 +334,7 @@ namespace Valvavel.WinPlayer.Managers
                     else
                     {
                         log.Warn("Failed to upgrade player. Guardian is not running");
+                        return false;
                     }
                     return true;
                 }
