@@ -106,8 +106,9 @@ namespace Valvavel.WinPlayer
                 Log("Stop player");
                 return 0;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Log(ex.ToString(), 0, EventLogEntryType.Error);
                 return 1;
             }
 
