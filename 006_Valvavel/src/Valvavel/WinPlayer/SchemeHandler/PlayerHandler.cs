@@ -22,6 +22,7 @@ namespace Valvavel.WinPlayer.SchemeHandler {
     internal sealed class PlayerHandler : CefResourceHandler {
         static log4net.ILog _log = log4net.LogManager.GetLogger(typeof(PlayerHandler));
         private int pos;
+        private long _filePos;
         private System.IO.FileInfo _file;
         private string _localFolder = PlayerConfiguration.Instance.PlayerSettings.PlayerStorage;
         private System.IO.Stream _fileStream;
@@ -183,11 +184,12 @@ namespace Valvavel.WinPlayer.SchemeHandler {
                                 dynamic state2 = JsonConvert.DeserializeObject(result);
                                 int level = int.Parse(state2.level.ToString());
                                 AudioUtils.SetVolume(level);
+                                responseData = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(true));
                             } catch (Exception ex) {
                                 _log.Warn("Failed to set audio level ", ex);
+                                responseData = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(false));
                             }
 
-                            responseData = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(true));
                             stop = true;
                             break;
                         }
@@ -274,6 +276,7 @@ namespace Valvavel.WinPlayer.SchemeHandler {
                         string f = (string)deleteData.filename;
 
                         stop = _fileManager.DeleteMediaFile(f);
+                        responseData = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(stop));
 
                         break;
                     case "getfilesize.json":
@@ -503,7 +506,7 @@ namespace Valvavel.WinPlayer.SchemeHandler {
         protected override bool ReadResponse(System.IO.Stream response, int bytesToRead, out int bytesRead, CefCallback callback) {
             try {
                 if (_file != null) {
-                    if (bytesToRead == 0 || pos >= _file.Length) {
+                    if (bytesToRead == 0 || _filePos >= _file.Length) {
                         bytesRead = 0;
                         if (_fileStream != null) {
                             _fileStream.Close();
@@ -512,7 +515,7 @@ namespace Valvavel.WinPlayer.SchemeHandler {
                         }
                         return false;
                     }
-                    if (pos == 0) {
+                    if (_filePos == 0) {
                         _fileStream = new System.IO.FileStream(_file.FullName, System.IO.FileMode.Open, System.IO.FileAccess.Read);
                     }
 
@@ -520,10 +523,10 @@ namespace Valvavel.WinPlayer.SchemeHandler {
 
                     int count = _fileStream.Read(data, 0, bytesToRead);
                     response.Write(data, 0, count);
-                    pos += count;
+                    _filePos += count;
                     bytesRead = count;
 
-                    if (pos == _file.Length) {
+                    if (_filePos == _file.Length) {
                         _fileStream.Close();
                         _fileStream.Dispose();
                         _fileStream = null;
