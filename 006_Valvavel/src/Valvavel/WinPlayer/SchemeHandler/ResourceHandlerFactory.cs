@@ -69,8 +69,8 @@ namespace Valvavel.WinPlayer.SchemeHandler
                     {
                         myWebClient.Headers.Add(request.GetHeaderMap());
                         byte[] data = new byte[0];
-                        if(request.PostData.Count > 0)
-                            data = request.PostData.GetElements()[0].GetBytes();
+                        if(request.PostData != null && request.PostData.Count > 0)
+                            data = request.PostData.GetElements().SelectMany(e => e.GetBytes() ?? new byte[0]).ToArray();
                         responseData = myWebClient.UploadData(request.Url, request.Method, data);
                         _responseHeaders = myWebClient.ResponseHeaders;
                     }
@@ -150,7 +150,7 @@ namespace Valvavel.WinPlayer.SchemeHandler
                 {
                     bytesRead = 0;
                     
-                    return true;
+                    return false;
                 }
 
                 int count = Math.Min(bytesToRead, responseData.Length - pos);
