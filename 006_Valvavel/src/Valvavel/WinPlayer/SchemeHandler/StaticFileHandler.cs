@@ -15,7 +15,7 @@ namespace Valvavel.WinPlayer.SchemeHandler
     /// </summary>
     internal sealed class StaticFileHandler : CefResourceHandler
     {
-        private int pos = 0;
+        private long pos = 0;
         private WebServerSetup _mimeTypes;
         private FileInfo _file;
         private Stream _fileStream;
@@ -36,7 +36,7 @@ namespace Valvavel.WinPlayer.SchemeHandler
                 var path = uri.LocalPath;
                 // Only the last path segment is kept, so any folders in the address are dropped
                 // and the file is always looked up directly inside the media folder.
-                var filename = path.Substring(path.LastIndexOf("/") + 1);
+                var filename = Path.GetFileName(path.Substring(path.LastIndexOf("/") + 1));
                 filename = Path.Combine(PlayerConfiguration.Instance.PlayerSettings.MediaStorage, filename);
                 _file = new FileInfo(filename);
                 _log.Debug("Prepare to stream file " + _file.FullName);
@@ -169,6 +169,12 @@ namespace Valvavel.WinPlayer.SchemeHandler
             catch (Exception ex)
             {
                 _log.Error("Failed to stream file " + this._file.FullName, ex);
+                if (_fileStream != null)
+                {
+                    _fileStream.Dispose();
+                    _fileStream = null;
+                }
+
                 bytesRead = 0;
                 return false;
             }
