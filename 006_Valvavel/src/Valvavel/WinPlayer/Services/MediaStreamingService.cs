@@ -102,25 +102,33 @@ namespace Valvavel.WinPlayer.Services
                         string range =
                         WebOperationContext.Current.IncomingRequest.Headers[HttpRequestHeader.Range];
                         range = range.Replace("bytes=", "");
-                        string[] parts = range.Split(new char[] { '-' }, StringSplitOptions.RemoveEmptyEntries);
+                        string[] parts = range.Split(new char[] { '-' });
                         
                         long rfrom = 0;
-                        long rto = 0;
-                        if(parts.Count() > 0)
+                        long rto = f.Length - 1;
+                        long end;
+                        if (parts[0].Length > 0)
                         {
                             long.TryParse(parts[0], out rfrom);
+                            if (parts.Length > 1 && long.TryParse(parts[1], out end))
+                            {
+                                rto = end;
+                            }
                         }
-                        if (parts.Count() > 1)
+                        else if (parts.Length > 1 && long.TryParse(parts[1], out end))
                         {
-                            long.TryParse(parts[1], out rto);
+                            // Suffix range: the last N bytes
+                            rfrom = Math.Max(0L, f.Length - end);
                         }
+                        rto = Math.Min(rto, f.Length - 1);
+                        rfrom = Math.Max(0L, Math.Min(rfrom, f.Length));
                         
                         Stream rez = File.OpenRead(f.FullName);
 
                         rez.Position = rfrom;
                         long theLength = f.Length - rfrom; // Calculate the actual data amount of data
 
-                        if (rto > 0)
+                        if (rto >= 0)
                         {
                             if (rto < f.Length - 1)
                             {
@@ -135,12 +143,13 @@ namespace Valvavel.WinPlayer.Services
                                 rez.Dispose();
                                 rez = new MemoryStream(part, 0, total);
                             }
-                            theLength = rto - rfrom + 1;
+                            theLength = Math.Max(0L, rto - rfrom + 1);
                         }
                         if (theLength != f.Length)
                         {
                             // The user wants a partial content
                             WebOperationContext.Current.OutgoingResponse.StatusCode = HttpStatusCode.PartialContent;
+                            WebOperationContext.Current.OutgoingResponse.Headers[HttpResponseHeader.ContentRange] = "bytes " + rfrom + "-" + rto + "/" + f.Length;
                         }
 
                         // Update how many bytes we are returning
@@ -185,7 +194,7 @@ namespace Valvavel.WinPlayer.Services
         /// <param name="subdir">The subdir name</param>
         private bool IsSubdir(string maindir, string subdir)
         {
-            return subdir.StartsWith(maindir + Path.DirectorySeparatorChar);
+            return subdir.StartsWith(Path.GetFullPath(maindir).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar);
         }
         #endregion
 
