@@ -302,8 +302,10 @@ namespace Valvavel.WinPlayer.Services
                     Restart();
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                _log.Error("Failed to update settings", ex);
+                return false;
             }
 
 
