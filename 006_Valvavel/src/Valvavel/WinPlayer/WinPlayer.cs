@@ -102,10 +102,12 @@ namespace Valvavel.WinPlayer
                             Instance_Changed;
                     }
 
-                    // This subscription happens whether or not WCF is used. With WCF on, Stop
-                    // removes only the WCF handler, and this one stays subscribed.
+                    // This subscription happens whether or not WCF is used, and Stop removes it
+                    // in both cases.
                     EventHub.Instance.Changed +=
                         Instance_Changed;
+
+                    CefRuntimeHandler.Intance.cefBrowserEvent += Intance_cefBrowserEvent;
                 }
             }
 
@@ -113,9 +115,10 @@ namespace Valvavel.WinPlayer
             {
                 _log.Error(
                     "Failed to intialize a critcial step. Can´t recover from this. Stopping player");
-                // Application.Exit does not return early here, so execution carries on into the
-                // browser setup below.
+                // Application.Exit does not return early by itself, so the method returns here
+                // before the browser setup below.
                 Application.Exit();
+                return;
             }
 
             _log.Info("Starting webkit browser");
@@ -131,6 +134,7 @@ namespace Valvavel.WinPlayer
                 Thread.Sleep(10000);
                 GuardianHandler.Instance.RestartPlayer();
                 Application.Exit();
+                return;
             }
             
             if (!CefRuntimeHandler.Intance.IsSubProcess)
@@ -217,6 +221,7 @@ namespace Valvavel.WinPlayer
                 if (PlayerConfiguration.Instance.PlayerSettings.UseWCF)
                 {
                     WCFHandler.Instance.Changed -= Instance_Changed;
+                    EventHub.Instance.Changed -= Instance_Changed;
                     WCFHandler.Instance.Stop();
                 }
                 else
@@ -322,7 +327,9 @@ namespace Valvavel.WinPlayer
         {
             // The colour is an HTML string such as "#000000" or a named colour. A bad string
             // throws.
-            if (_form != null)
+            if (_form != null && _form.InvokeRequired)
+                _form.Invoke(new Action(() => _form.BackColor = ColorTranslator.FromHtml(color)));
+            else if (_form != null)
                 _form.BackColor = ColorTranslator.FromHtml(color);
 
             return true;
