@@ -68,8 +68,8 @@ namespace Valvavel.Utils.Client
 
         /// <summary>
         /// These handler lists and the two identifier lists below are kept so
-        /// StartSignalRConnection can register them again on a rebuilt hub connection; the hub
-        /// proxy alone loses them when it is replaced.
+        /// SetupHubConnection and StartSignalRConnection can register them again on a rebuilt hub
+        /// connection; the hub proxy alone loses them when it is replaced.
         /// </summary>
         private List<Action<PlayerEvent>> _onPlayerEvents = new List<Action<PlayerEvent>>();
         private List<Action<DataSourceEvent>> _onDataSourceEvents = new List<Action<DataSourceEvent>>();
@@ -214,9 +214,9 @@ namespace Valvavel.Utils.Client
         }
 
         /// <summary>
-        /// Builds a fresh hub connection. Headers and event handlers do not carry over from a
-        /// previous one, so callers must set the bearer token and rerun StartSignalRConnection
-        /// afterwards.
+        /// Builds a fresh hub connection and registers the recorded event handlers on its proxy.
+        /// Headers and listener subscriptions do not carry over from a previous one, so callers
+        /// must set the bearer token and rerun StartSignalRConnection afterwards.
         /// </summary>
         private void SetupHubConnection()
         {
@@ -238,6 +238,27 @@ namespace Valvavel.Utils.Client
 
             log.Info("Preparing for SignalR hub connection to url " + url);
             _eventHubProxy = _hubConnection.CreateHubProxy("EventHub");
+
+            foreach (var a in _onPlayerEvents.ToList())
+            {
+                InternalOnPlayerEvent(a);
+            }
+
+            foreach (var a in _onDataSourceEvents.ToList())
+            {
+                InternalOnDataSourceEvent(a);
+            }
+
+            foreach (var a in _onServiceEvents.ToList())
+            {
+                InternalOnServiceEvent(a);
+            }
+
+            foreach (var a in _onResourceChanged.ToList())
+            {
+                InternalOnResourceChanged(a);
+            }
+
             _hubConnection.Closed += () => this.OnConnectionClosed();
             _hubConnection.Error += new Action<Exception>((e) => this.OnSignalRError(e));
         }
@@ -262,36 +283,16 @@ namespace Valvavel.Utils.Client
 
                 log.Info("SignalR connection started for server connection!");
 
-                // Handlers and listener subscriptions are replayed only on a live connection; on a
-                // rebuilt connection this is what restores them.
+                // Listener subscriptions are replayed only on a live connection; on a rebuilt
+                // connection this is what restores them.
                 if (_hubConnection.State == ConnectionState.Connected)
                 {
-                    foreach (var a in _onPlayerEvents)
-                    {
-                        InternalOnPlayerEvent(a);
-                    }
-
-                    foreach (var a in _onDataSourceEvents)
-                    {
-                        InternalOnDataSourceEvent(a);
-                    }
-
-                    foreach (var a in _onServiceEvents)
-                    {
-                        InternalOnServiceEvent(a);
-                    }
-
-                    foreach (var a in _onResourceChanged)
-                    {
-                        InternalOnResourceChanged(a);
-                    }
-
-                    foreach (var a in _connectedPlayers)
+                    foreach (var a in _connectedPlayers.ToList())
                     {
                         InternalConnectPlayer(a);
                     }
 
-                    foreach (var a in _connectedDataSources)
+                    foreach (var a in _connectedDataSources.ToList())
                     {
                         InternalConnectDataSource(a);
                     }
@@ -365,12 +366,12 @@ namespace Valvavel.Utils.Client
             {
                 var q = _fullExpands[typeof(T)];
                 // Id 0 with an identifier query asks the server to look up by identifier; the
-                // identifier is inserted into the query unescaped.
-                return _odataClient.GetResource<T>(0, "?identifier=" + identifier + "&" + q);
+                // identifier is inserted into the query escaped.
+                return _odataClient.GetResource<T>(0, "?identifier=" + Uri.EscapeDataString(identifier) + "&" + q);
             }
             else
             {
-                return _odataClient.GetResource<T>(0, "?identifier=" + identifier);
+                return _odataClient.GetResource<T>(0, "?identifier=" + Uri.EscapeDataString(identifier));
             }
         }
 
@@ -379,11 +380,11 @@ namespace Valvavel.Utils.Client
             if (fullExpand)
             {
                 var q = _fullExpands[typeof(T)];
-                return _odataClient.GetPublicResource<T>(0, "?identifier=" + identifier + "&" + q);
+                return _odataClient.GetPublicResource<T>(0, "?identifier=" + Uri.EscapeDataString(identifier) + "&" + q);
             }
             else
             {
-                return _odataClient.GetPublicResource<T>(0, "?identifier=" + identifier);
+                return _odataClient.GetPublicResource<T>(0, "?identifier=" + Uri.EscapeDataString(identifier));
             }
         }
 
@@ -589,6 +590,11 @@ namespace Valvavel.Utils.Client
                                 // second.
                                 _nextHeartBeat = DateTime.UtcNow.AddMinutes(5);
 
+                                if (!_running)
+                                {
+                                    break;
+                                }
+
                                 if (_hubConnection != null)
                                 {
                                     // Waits up to one minute for the old connection to stop before
@@ -599,8 +605,8 @@ namespace Valvavel.Utils.Client
                                 }
 
                                 // Order is required: the new connection needs the token header
-                                // before it starts, and starting replays the stored handlers and
-                                // listener subscriptions.
+                                // before it starts; setup registers the stored handlers and
+                                // starting replays the listener subscriptions.
                                 SetupHubConnection();
                                 // Reuses the current token without extending its expiry; if it has
                                 // expired, StartSignalRConnection signs in again.
