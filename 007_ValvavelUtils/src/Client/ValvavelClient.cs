@@ -360,7 +360,7 @@ namespace Valvavel.Utils.Client
         {
             // An empty extra is still sent, as extra=''. The $expand chain pulls layers, bookings,
             // elements, media and settings into one response.
-            var url = $"bookings/Service.GetSegmentedPlaylist(identifier='{identifier}',start='{start.ToString("yyyy-MM-ddTHH:mm:ssZ")}',end='{end.ToString("yyyy-MM-ddTHH:mm:ssZ")}',extra='{extra}')?$expand=PlaylistLayers($expand=MediaBookings($expand=MediaBookingElements($expand=Media,Settings)))";
+            var url = $"bookings/Service.GetSegmentedPlaylist(identifier='{identifier}',start='{start.UtcDateTime.ToString("yyyy-MM-ddTHH:mm:ssZ")}',end='{end.UtcDateTime.ToString("yyyy-MM-ddTHH:mm:ssZ")}',extra='{extra}')?$expand=PlaylistLayers($expand=MediaBookings($expand=MediaBookingElements($expand=Media,Settings)))";
 
             return FunctionList<PlaylistSegment>(url);
         }
@@ -395,7 +395,7 @@ namespace Valvavel.Utils.Client
             if (layerIds.Count > 1)
                 log.Warn("GetLayerBookingSegments with more than one layer id is not yet supported");
 
-            var url = $"bookings/Service.GetLayerBookingSegments(layerIds='{layerIds[0]}',start='{start.ToString("yyyy-MM-ddTHH:mm:ssZ")}',end='{end.ToString("yyyy-MM-ddTHH:mm:ssZ")}')";
+            var url = $"bookings/Service.GetLayerBookingSegments(layerIds='{layerIds[0]}',start='{start.UtcDateTime.ToString("yyyy-MM-ddTHH:mm:ssZ")}',end='{end.UtcDateTime.ToString("yyyy-MM-ddTHH:mm:ssZ")}')";
             return FunctionList<BookingOccurrence>(url);
         }
 
@@ -409,7 +409,7 @@ namespace Valvavel.Utils.Client
             if (tagFilterIds.Count > 1)
                 log.Warn("GetTagFilterBookingSegments with more than one layer id is not yet supported");
 
-            var url = $"bookings/Service.GetTagFilterBookingSegments(tagFilterIds='{tagFilterIds[0]}',start='{start.ToString("yyyy-MM-ddTHH:mm:ssZ")}',end='{end.ToString("yyyy-MM-ddTHH:mm:ssZ")}')";
+            var url = $"bookings/Service.GetTagFilterBookingSegments(tagFilterIds='{tagFilterIds[0]}',start='{start.UtcDateTime.ToString("yyyy-MM-ddTHH:mm:ssZ")}',end='{end.UtcDateTime.ToString("yyyy-MM-ddTHH:mm:ssZ")}')";
             return FunctionList<BookingOccurrence>(url);
         }
 
@@ -588,8 +588,9 @@ namespace Valvavel.Utils.Client
                     throw task1.Exception;
 
                 var result = task1.Result;
+                result.EnsureSuccessStatusCode();
                 var resultString = result.Content.ReadAsStringAsync().Result;
-                // The server's reply is unwrapped from { "value": ... }. The HTTP status is not
+                // The server's reply is unwrapped from { "value": ... }. The HTTP status is
                 // checked before parsing.
                 var resources = JsonConvert.DeserializeObject<SingleResult<string>>(resultString);
                 return resources.value;
@@ -643,7 +644,7 @@ namespace Valvavel.Utils.Client
 
                 var result = task1.Result;
                 var resultString = result.Content.ReadAsStringAsync().Result;
-                // As with AssumeIdentity, the bool is taken from the wrapped "value" without
+                // The bool is taken from the wrapped "value" without
                 // checking the status code.
                 var resources = JsonConvert.DeserializeObject<SingleResult<bool>>(resultString);
                 return resources.value;
@@ -693,8 +694,9 @@ namespace Valvavel.Utils.Client
             var url = $"media({media.Id})/Service.WriteWidgetFile";
             var json = JsonConvert.SerializeObject(new { fileName, fileContent });
             var content = new StringContent(json, Encoding.UTF8, "application/json");
-            // The response is not checked, so a failed write does not throw.
+            // A failed status throws, so the caller knows the write did not happen.
             var task = _httpClient.PostAsync(url, content).Result;
+            task.EnsureSuccessStatusCode();
         }
 
         public void DeleteWidgetFile(AldeVel.Models.Media media, string fileName)
