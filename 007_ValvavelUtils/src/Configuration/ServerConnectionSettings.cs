@@ -106,9 +106,8 @@ namespace Valvavel.Utils.Configuration {
                 return Settings.GetValue("ProxyPassword", CategoryName, dd.ToString(),"password");
             }
             set {
-                // This setter stores the type tag "string", while the getter reads with the tag
-                // "password".
-                Settings.SetValue("ProxyPassword", value.ToString(),  CategoryName, "string");
+                // This setter stores the type tag "password", the same tag the getter reads with.
+                Settings.SetValue("ProxyPassword", value.ToString(),  CategoryName, "password");
             }
         }
 
