@@ -77,8 +77,13 @@ namespace Valvavel.Utils.Tools
             }
             catch { }
 
-            // From here rootkey points at the HKLM root, so the HKCU subkey opened above is not
-            // closed by the Close below.
+            if (rootkey != null && rootkey != Registry.CurrentUser)
+            {
+                rootkey.Close();
+            }
+
+            // From here rootkey points at the HKLM root; the HKCU subkey opened above is
+            // closed before this point.
             rootkey = Registry.LocalMachine;
 
             if (string.IsNullOrEmpty(officepath))
@@ -152,6 +157,7 @@ namespace Valvavel.Utils.Tools
             {
                 log.Info("Found installed default printer");
                 path = @".DEFAULT\Software\Microsoft\Windows NT\CurrentVersion\Devices";
+                key.Close();
                 key = rootkey.CreateSubKey(path);
                 bool needFix = false;
                 // needFix records that Devices was empty and got the generic entry, so
@@ -162,17 +168,20 @@ namespace Valvavel.Utils.Tools
                     needFix = true;
                 }
                 path = @".DEFAULT\Software\Microsoft\Windows NT\CurrentVersion\PrinterPorts";
+                key.Close();
                 key = rootkey.CreateSubKey(path);
                 // Devices and PrinterPorts store the same printer name, with PrinterPorts adding
                 // timeout fields after the port.
                 if (key.ValueCount == 0)
                 {
                     Registry.SetValue(@"HKEY_USERS\" + path, "Generic / Text Only", "winspool,LPT1:,15,45", RegistryValueKind.String);
+                    key.Close();
                     return;
                 }
                 if (needFix && key.GetValue("Generic / Text Only") == null)
                 {
                     Registry.SetValue(@"HKEY_USERS\" + path, "Generic / Text Only", "winspool,LPT1:,15,45", RegistryValueKind.String);
+                    key.Close();
                     return;
                 }
             }
@@ -180,6 +189,7 @@ namespace Valvavel.Utils.Tools
             {
                 log.Warn("Could not find any default printer");
             }
+            key.Close();
         }
         /// <summary>
         /// Set only after both checks succeed, so a failed attempt runs again on the next call.
