@@ -890,9 +890,9 @@ namespace Valvavel.Contracts.Server.Definitions
             string result = "";
             try
             {
-                // When includeUserData is true, UrlReplace must hold the keys {UserData1},
-                // {UserData2} and {UserData3}. A missing key or a null UrlReplace throws, and the
-                // empty catch below swallows it, so the name then keeps only the size part.
+                // When includeUserData is true, UrlReplace is read for the keys {UserData1},
+                // {UserData2} and {UserData3}. A missing key or a null UrlReplace counts as an
+                // empty value.
                 if (includeUserData)
                 {
                     // Add UserData 1-3 to filename
@@ -900,8 +900,9 @@ namespace Valvavel.Contracts.Server.Definitions
                     {
                         // A value of "unknown" or an empty value is skipped. For example, "A",
                         // "unknown" and "B" give "_A_B" before hashing.
-                        string data = UrlReplace["{UserData" + (i + 1) + "}"];
-                        if (data != "unknown" && !string.IsNullOrEmpty(data))
+                        string data;
+                        if (UrlReplace != null && UrlReplace.TryGetValue("{UserData" + (i + 1) + "}", out data)
+                            && data != "unknown" && !string.IsNullOrEmpty(data))
                             result += "_" + data;
                     }
 
@@ -956,8 +957,8 @@ namespace Valvavel.Contracts.Server.Definitions
 
         /// <summary>
         /// Clone copies only the listed members. AllowRepeat is reset to true by the constructor.
-        /// MaxNumRepeats, UnpackOnServer, IsThubmnail and UnsubscribeAfterDownload go back to their
-        /// defaults, which changes the result of ToString for a clone. UrlReplace gets a new
+        /// MaxNumRepeats, UnpackOnServer, IsThubmnail and UnsubscribeAfterDownload are copied, so
+        /// ToString for a clone matches the source. UrlReplace gets a new
         /// dictionary, so edits to the clone's map do not reach the source.
         /// </summary>
         public ContentProperties Clone()
@@ -965,6 +966,10 @@ namespace Valvavel.Contracts.Server.Definitions
             return new ContentProperties(Width, Height, Rotation, MaxSize, RefreshInterval, FitMode)
             {
                 ConvertToImage = this.ConvertToImage,
+                UnpackOnServer = this.UnpackOnServer,
+                IsThubmnail = this.IsThubmnail,
+                MaxNumRepeats = this.MaxNumRepeats,
+                UnsubscribeAfterDownload = this.UnsubscribeAfterDownload,
                 ImageExtension = this.ImageExtension,
                 ImageFormat = this.ImageFormat,
                 UrlReplace = this.UrlReplace == null ? null : this.UrlReplace.ToDictionary(a => a.Key, b => b.Value)
