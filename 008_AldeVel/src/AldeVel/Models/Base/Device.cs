@@ -16,6 +16,8 @@ namespace AldeVel.Models.Base
         [Updatable]
         public SmartMetaData MetaData { get; set; }
 
+        private static readonly object MetaDataCreateLock = new object();
+
         public string Version { get; set; }
         public float LocationLat { get; set; }
         public float LocationLong { get; set; }
@@ -84,11 +86,14 @@ namespace AldeVel.Models.Base
         /// </summary>
         public void SetMetaData(string name, string value)
         {
-            // The null check and the creation step run before the lock, so two threads making the
-            // first write at the same time could each create a new object.
-            if (MetaData == null)
+            // The null check and the creation step run under a shared lock, so two threads making the
+            // first write at the same time use the same object.
+            lock (MetaDataCreateLock)
             {
-                MetaData = new SmartMetaData();
+                if (MetaData == null)
+                {
+                    MetaData = new SmartMetaData();
+                }
             }
 
             // ensure that the metadata object will not be changed by another thread while writing
