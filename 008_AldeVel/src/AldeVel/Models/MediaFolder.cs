@@ -44,6 +44,7 @@ namespace AldeVel.Models
 			Folders = new List<MediaFolder>();
 			Media = new List<Media>();
 			Groups = new List<Group>();
+            FolderPermissions = new List<FolderPermission>();
         }
         
         public bool IsDataSource { get; set; }
