@@ -377,15 +377,21 @@ namespace AldeVel.Models.Settings
         /// <returns></returns>
         public void SetValueIfNotDefault(string name, string newValue, string defaultValue)
         {
-            if (Settings.ContainsKey(name))
+            string settingsName = name;
+            if (!string.IsNullOrEmpty(CategoryName))
             {
-                Settings.Remove(name);
+                settingsName = CategoryName + "#" + name;
+            }
+
+            if (Settings.ContainsKey(settingsName))
+            {
+                Settings.Remove(settingsName);
             }
 
             // A value equal to the default leaves no entry, so readers get their own default back.
             if (newValue != defaultValue)
             {
-                Settings.Add(name, new SmartSettings(name, newValue, CategoryName, "string", false, false));
+                Settings.Add(settingsName, new SmartSettings(name, newValue, CategoryName, "string", false, false));
             }
 
             _dirty = true;
@@ -421,10 +427,11 @@ namespace AldeVel.Models.Settings
         {
             var data = File.ReadAllText(file.FullName);
 
-            // Touching Settings parses the new text, but only if no dictionary is loaded yet.
+            // Touching Settings parses the new text, replacing any dictionary loaded before.
             // Reading Data with dirty set rewrites the text from the dictionary, and dirty is then
             // cleared.
             Data = data;
+            _settings = null;
             var tmp = Settings.Count;
             _dirty = true;
             var tmp2 = Data.Length;
@@ -434,8 +441,8 @@ namespace AldeVel.Models.Settings
         public void ToFile(FileInfo file)
         {
             // Writes indented JSON of the dictionary directly, without going through Data. If the
-            // dictionary was never loaded, the file holds "null".
-            var data = JsonConvert.SerializeObject(_settings, Newtonsoft.Json.Formatting.Indented);
+            // dictionary was never loaded, it is parsed from Data first.
+            var data = JsonConvert.SerializeObject(Settings, Newtonsoft.Json.Formatting.Indented);
 
             File.WriteAllText(file.FullName, data, Encoding.UTF8);
         }
@@ -500,6 +507,7 @@ namespace AldeVel.Models.Settings
                 if (!Settings.ContainsKey(key))
                 {
                     Settings.Add(key, baseSettings.Settings[key]);
+                    _dirty = true;
                 }
             }
         }
