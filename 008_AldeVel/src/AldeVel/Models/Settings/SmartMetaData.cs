@@ -51,9 +51,8 @@ namespace AldeVel.Models.Settings
                 return _data;
             }
 
-            // Entries parses this text only when no dictionary has been loaded yet. Text assigned
-            // after the first read of Entries is not parsed again.
-            set { _data = value; }
+            // Assigned text replaces any loaded dictionary; Entries parses it again on next access.
+            set { _data = value; _metaData = null; _dirty = false; }
         }
 
         public SmartMetaData()
