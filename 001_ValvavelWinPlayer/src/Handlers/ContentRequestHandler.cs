@@ -110,7 +110,7 @@ namespace Valvavel.WinPlayer.Handlers
                 if (!d1.Exists)
                     return false;
 
-                return d2.FullName.StartsWith(d1.FullName);
+                return d2.FullName.StartsWith(d1.FullName.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar);
             }
             catch (Exception)
             {
