@@ -36,7 +36,7 @@ namespace GuardianService.Core
 
                 // If the time does not parse, the previous offset stays in place; it starts at
                 // zero, which means midnight.
-                if (TimeSpan.TryParse(_settings.Settings.restartTime, out ts))
+                if (_settings.Settings != null && TimeSpan.TryParse(_settings.Settings.restartTime, out ts))
                 {
                     this.timeOffset = ts;
                 }
