@@ -42,7 +42,8 @@ namespace GuardianService
         protected override void OnStop()
         {
             base.StopHosting();
-            core.Stop();
+            if (core != null)
+                core.Stop();
         }
 
     }
