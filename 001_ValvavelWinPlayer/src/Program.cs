@@ -139,13 +139,13 @@ namespace Valvavel.WinPlayer
                 Application.EnableVisualStyles();
                 Application.SetCompatibleTextRenderingDefault(false);
 
-                WinPlayer mutTest = WinPlayer.Instance;
+                WinPlayer player = WinPlayer.Instance;
 
                 Log("Start player window");
-                mutTest.Start(args);
+                player.Start(args);
                 // This runs after Start returns, so the embedded browser is shut down before the
                 // process exits.
-                mutTest.StopCef();
+                player.StopCef();
                 Log("Stop player");
                 return 0;
             }
