@@ -326,7 +326,7 @@ namespace System.ServiceProcess
                                 strVal = (string)ConfigurationManager.AppSettings[key];
                                 if (!string.IsNullOrEmpty(strVal) && (!int.TryParse(strVal, out this.logLevelRequired) || this.logLevelRequired < (int)TraceLevel.Off || this.logLevelRequired > (int)TraceLevel.Verbose))
                                 {
-                                    this.logLevelRequired = 1;
+                                    this.logLevelRequired = CmdLineServiceParameters.DEFAULT_LOGLEVELREQUIRED;
                                 }
                                 // Re-applied because the parsed level may differ from the default
                                 // set above.
