@@ -18,8 +18,7 @@ namespace Valvavel.Utils.Configuration {
 
         public string Host {
             get {
-                string dd = "localhost";
-                return Settings.GetValue("Host", CategoryName, dd.ToString());
+                return Settings.GetValue("Host", CategoryName, "localhost");
             }
             set {
                 Settings.SetValue("Host", value.ToString(), CategoryName, "string");
@@ -28,8 +27,7 @@ namespace Valvavel.Utils.Configuration {
 
         public string Protocol {
             get {
-                string dd = "http";
-                return Settings.GetValue("Protocol", CategoryName, dd.ToString());
+                return Settings.GetValue("Protocol", CategoryName, "http");
             }
             set {
                 Settings.SetValue("Protocol", value.ToString(), CategoryName, "string");
@@ -38,10 +36,9 @@ namespace Valvavel.Utils.Configuration {
 
         public int Port {
             get {
-                int dd = 80;
                 // The value is parsed with int.Parse, so a stored value that is not a number
                 // throws here.
-                return int.Parse(Settings.GetValue("Port", CategoryName, dd.ToString(),"int"));
+                return int.Parse(Settings.GetValue("Port", CategoryName, "80","int"));
             }
             set {
                 Settings.SetValue("Port", value.ToString(), CategoryName, "int");
@@ -50,8 +47,7 @@ namespace Valvavel.Utils.Configuration {
 
         public string UserName {
             get {
-                string dd = "";
-                return Settings.GetValue("UserName", CategoryName, dd.ToString());
+                return Settings.GetValue("UserName", CategoryName, "");
             }
             set {
                 Settings.SetValue("UserName", value.ToString(), CategoryName, "string");
@@ -60,8 +56,7 @@ namespace Valvavel.Utils.Configuration {
 
         public string Password {
             get {
-                string dd = "ValvaVel";
-                return Settings.GetValue("Password", CategoryName, dd.ToString(),"password");
+                return Settings.GetValue("Password", CategoryName, "ValvaVel","password");
             }
             set {
                 Settings.SetValue("Password", value.ToString(), CategoryName, "password");
@@ -70,10 +65,9 @@ namespace Valvavel.Utils.Configuration {
         
         public bool UseCustomProxy {
             get {
-                bool dd = false;
                 // bool.Parse accepts only "True" or "False" in any case; any other stored text
                 // throws.
-                return bool.Parse(Settings.GetValue("UseCustomProxy", CategoryName, dd.ToString(), "bool"));
+                return bool.Parse(Settings.GetValue("UseCustomProxy", CategoryName, "False", "bool"));
             }
             set {
                 Settings.SetValue("UseCustomProxy", value.ToString(), CategoryName,"bool");
@@ -82,8 +76,7 @@ namespace Valvavel.Utils.Configuration {
 
         public string ProxyAddress {
             get {
-                string dd = "";
-                return Settings.GetValue("ProxyAddress", CategoryName, dd.ToString());
+                return Settings.GetValue("ProxyAddress", CategoryName, "");
             }
             set {
                 Settings.SetValue("ProxyAddress", value.ToString(), CategoryName, "string");
@@ -92,8 +85,7 @@ namespace Valvavel.Utils.Configuration {
 
         public string ProxyUserName {
             get {
-                string dd = "";
-                return Settings.GetValue("ProxyUserName", CategoryName, dd.ToString());
+                return Settings.GetValue("ProxyUserName", CategoryName, "");
             }
             set {
                 Settings.SetValue("ProxyUserName", value.ToString(), CategoryName, "string");
@@ -102,8 +94,7 @@ namespace Valvavel.Utils.Configuration {
 
         public string ProxyPassword {
             get {
-                string dd = "";
-                return Settings.GetValue("ProxyPassword", CategoryName, dd.ToString(),"password");
+                return Settings.GetValue("ProxyPassword", CategoryName, "","password");
             }
             set {
                 // This setter stores the type tag "password", the same tag the getter reads with.
@@ -113,8 +104,7 @@ namespace Valvavel.Utils.Configuration {
 
         public bool ProxyBypassOnLocal {
             get {
-                bool dd = false;
-                return bool.Parse(Settings.GetValue("ProxyBypassOnLocal", CategoryName, dd.ToString(),  "bool"));
+                return bool.Parse(Settings.GetValue("ProxyBypassOnLocal", CategoryName, "False",  "bool"));
             }
             set {
                 Settings.SetValue("ProxyBypassOnLocal", value.ToString(), CategoryName, "bool");
