@@ -320,9 +320,9 @@ namespace AldeVel.Models.Settings
             // Touching Settings forces a parse of the new text; the dirty toggle and Data read
             // then re-serialize it, leaving a clean state.
             Data = File.ReadAllText(file.FullName);
-            int cnt = Settings.Count;
+            _ = Settings.Count;
             _dirty = true;
-            int cnt2 = Data.Length;
+            _ = Data.Length;
             _dirty = false;
         }
 

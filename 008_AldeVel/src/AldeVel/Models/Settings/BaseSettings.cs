@@ -432,9 +432,9 @@ namespace AldeVel.Models.Settings
             // cleared.
             Data = data;
             _settings = null;
-            var tmp = Settings.Count;
+            _ = Settings.Count;
             _dirty = true;
-            var tmp2 = Data.Length;
+            _ = Data.Length;
             _dirty = false;
         }
 
