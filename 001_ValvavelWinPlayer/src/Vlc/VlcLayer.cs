@@ -26,7 +26,6 @@ namespace Valvavel.WinPlayer.Vlc
         private bool startDirect;
         private bool initialized;
         readonly ILog log = LogManager.GetLogger(typeof(VlcLayer));
-        private bool loaded;
         private readonly object loadLock = new object();
         private readonly HashSet<VlcControl> loadedControls = new HashSet<VlcControl>();
         private Rectangle layerSize;
@@ -132,7 +131,6 @@ namespace Valvavel.WinPlayer.Vlc
                                         log.Debug(Environment.TickCount.ToString() + " Start video " + control.Text);
                                         control.Play();
                                         control.IsRunning = true;
-                                        loaded = false;
                                         startDirect = false;
                                     }
                                     else
@@ -579,13 +577,11 @@ namespace Valvavel.WinPlayer.Vlc
                     videoPlayer.Position = 0;
                     videoPlayer.Pause();
                     log.Debug(Environment.TickCount.ToString() + " set loaded to true");
-                    loaded = true;
                     loadedControls.Add(videoPlayer);
                 }
                 else
                 {
                     log.Debug(Environment.TickCount.ToString() + " Set loaded to false and continue run");
-                    loaded = false;
                     log.Debug(Environment.TickCount.ToString() + " Continue to run " + videoPlayer.Text);
                     videoPlayer.IsRunning = true;
 
