@@ -806,13 +806,17 @@ namespace Valvavel.WinPlayer
 
         public bool SetScreenBackground(string color)
         {
-            if (_form != null && _form.InvokeRequired)
+            if (_form != null)
             {
-                _form.Invoke(new System.Action(() => _form.BackColor = System.Drawing.Color.FromArgb(255, System.Drawing.ColorTranslator.FromHtml(color))));
-            }
-            else if (_form != null)
-            {
-                _form.BackColor = System.Drawing.Color.FromArgb(255, System.Drawing.ColorTranslator.FromHtml(color));
+                var backColor = System.Drawing.Color.FromArgb(255, System.Drawing.ColorTranslator.FromHtml(color));
+                if (_form.InvokeRequired)
+                {
+                    _form.Invoke(new System.Action(() => _form.BackColor = backColor));
+                }
+                else
+                {
+                    _form.BackColor = backColor;
+                }
             }
             
             return true;
