@@ -100,6 +100,12 @@ namespace Valvavel.Tests
             Assert.Equal(404, player.Request("<id>/content/..%2fsettings.xml").Status);
         }
 
+        [Fact]
+        public void ARequestWithOneSegmentAfterTheFirstIsNotFound()
+        {
+            Assert.EndsWith("Resource not found", player.Request("abc/favicon.ico?<id>/content/").Body);
+        }
+
         [Theory]
         [InlineData("fast", 99)]
         [InlineData("not a url", 10)]

@@ -46,7 +46,7 @@ namespace Valvavel.WinPlayer.Handlers
             string path = uri.AbsolutePath.Substring(uri.AbsolutePath.IndexOf("/", 3) + 1).ToLower();
 
             string filePath = path.Substring(path.IndexOf("/") + 1);
-            path = path.Substring(0, path.IndexOf("/"));
+            path = path.IndexOf("/") < 0 ? "" : path.Substring(0, path.IndexOf("/"));
 
             if (path.Equals("content"))
             {
