@@ -219,8 +219,15 @@ namespace Valvavel.WinPlayer.Handlers
 
                     AutoDisposeStream = true;
 
-                    var fileStream = await OpenFileWithRetryAsync(path, 5, 200);
-                    Stream = fileStream;
+                    try
+                    {
+                        var fileStream = await OpenFileWithRetryAsync(path, 5, 200);
+                        Stream = fileStream;
+                    }
+                    catch (Exception)
+                    {
+                        FromErrorMessage("File Not Found - " + path, HttpStatusCode.NotFound);
+                    }
                 }
                 else
                 {
@@ -286,9 +293,16 @@ namespace Valvavel.WinPlayer.Handlers
 
                     AutoDisposeStream = true;
 
+                    try
+                    {
                         var fileStream = await OpenFileWithRetryAsync(path, 5, 200);
                         Stream = fileStream;
                     }
+                    catch (Exception)
+                    {
+                        FromErrorMessage("File Not Found - " + path, HttpStatusCode.NotFound);
+                    }
+                }
                 else
                 {
                     FromErrorMessage("File Not Found - " + path, HttpStatusCode.NotFound);
