@@ -279,7 +279,10 @@ namespace GuardianService.Core
                         if (DateTime.Now >= nextNavbarCheck)
                         {
                             // Check Windows taskbar 
-                            CheckTaskbar();
+                            lock (WatchGuardEvents)
+                            {
+                                CheckTaskbar();
+                            }
                             nextNavbarCheck = DateTime.Now.Add(navbarCheckDuration);
                         }
 
@@ -779,7 +782,10 @@ namespace GuardianService.Core
         private void StopWatchGuard()
         {
             log.Info("Stopping WatchGuard...");
-            WatchGuardEvents.Add(new WatchGuardEventDTO(WatchGuardEventTypes.STOP, "*"));
+            lock (WatchGuardEvents)
+            {
+                WatchGuardEvents.Add(new WatchGuardEventDTO(WatchGuardEventTypes.STOP, "*"));
+            }
             Thread.Sleep(1000);
             Process[] procs = System.Diagnostics.Process.GetProcessesByName("WatchGuard");
             if (procs.Length > 1)
