@@ -101,7 +101,7 @@ namespace Valvavel.Tests
             public Stream GetFile(string identifier, string extension, string siteIdentifier, MediaStorageCategories category)
             {
                 Read.Add(siteIdentifier + "/" + identifier + extension + " " + category);
-                return new MemoryStream(new byte[] { 1, 2, 3 });
+                return identifier == "gone" ? null : new MemoryStream(new byte[] { 1, 2, 3 });
             }
 
             public void AddFile(string identifier, string extension, string siteIdentifier, MediaStorageCategories category, FileInfo sourceFile) => throw new NotSupportedException();
@@ -147,6 +147,18 @@ namespace Valvavel.Tests
             Assert.Single(entries, e => e.Key.StartsWith("Media/") && e.Value.Contains("\"Logo\""));
             Assert.Single(entries, e => e.Key.StartsWith("Layers/") && e.Value.Contains("\"Channel\""));
             Assert.Equal(4, entries.Count);
+        }
+
+        [Fact]
+        public void AnExportLeavesOutAMediaFileTheStorageDoesNotHold()
+        {
+            Media gone = new Media { Id = 3, Identifier = "gone", Name = "Gone", Extension = ".png", OwnerSiteIdentifier = "site", Size = 3 };
+            using (Stream export = ExportHelper.Export(new TestStorage(), folder, new List<Resource> { gone }))
+            using (Ionic.Zip.ZipFile zip = Ionic.Zip.ZipFile.Read(export))
+            {
+                Assert.Single(zip.Entries, e => e.FileName.StartsWith("Media/"));
+                Assert.DoesNotContain(zip.Entries, e => e.FileName.StartsWith("media/"));
+            }
         }
 
         [Fact]

@@ -199,7 +199,9 @@ namespace Valvavel.Utils.Json
 
                     DownloadFile(coreMediaStorage, serverMediaUrl, mediaFile, media.Name, mediaIdentifier, media.Extension, mediaOwnerSiteIdentifier, media.Size, false);
 
-                    mediaFiles.Add(mediaFile);
+                    // A download that failed was only logged; the export goes on without the file.
+                    if (File.Exists(mediaFile))
+                        mediaFiles.Add(mediaFile);
                 }
             }
             
