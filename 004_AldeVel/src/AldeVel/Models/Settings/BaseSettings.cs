@@ -272,7 +272,7 @@ namespace AldeVel.Models.Settings
         }
 
         /// <summary>
-        /// This uses the bare name as key and stores only values that differ from the default,
+        /// This keys by category like SetValue and stores only values that differ from the default,
         /// removing any existing entry otherwise.
         /// </summary>
         public void SetValueIfNotDefault(string name, string newValue, string defaultValue)
